@@ -1,0 +1,7 @@
+namespace aldetor
+{
+	public interface HasUUID
+	{
+		string GetUUID();
+	}
+}

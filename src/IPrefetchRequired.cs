@@ -1,0 +1,13 @@
+using aldetor.userdata;
+using UnityEngine;
+
+namespace aldetor
+{
+	public interface IPrefetchRequired
+	{
+		/// <summary>
+		/// Prefabs and instance counts the implementer needs prefetched.
+		/// </summary>
+		PrefetchInfo[] RequiredPrefetchables { get; }
+	}
+}

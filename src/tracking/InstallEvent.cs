@@ -1,0 +1,12 @@
+namespace aldetor.tracking
+{
+    using System;
+
+    /// <summary>
+    /// Install event.
+    /// </summary>
+    [Serializable]
+    public class InstallEvent
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace aldetor.ui
+{
+	/// <summary>
+	/// Phases are listed in order: fade in, loop, fade out, ended.
+	/// </summary>
+	public enum LoopingFXState
+	{
+		FadeIn,
+		Loop,
+		FadeOut,
+		Ended
+	}
+}
