@@ -33,17 +33,17 @@ namespace aldetor
         public event Action BoostsUpdated;
         //----------------------------------------------------------------------
         private static readonly Dictionary<BoostQueryType, HashSet<BoostType>> lookup = new Dictionary<BoostQueryType,HashSet<BoostType>>{
-            {BoostQueryType.CREDIT_DROP, new HashSet<BoostType>{BoostType.CreditsDropInc}},
-            {BoostQueryType.ABLT_ALL1, new HashSet<BoostType>{BoostType.AbilityValueInc}},
-            {BoostQueryType.ABLT_ALL2, new HashSet<BoostType>{BoostType.AbilityValueInc}},
-            {BoostQueryType.ABLT_CREDITS1, new HashSet<BoostType>{BoostType.CreditsDropInc}},
-            {BoostQueryType.ABLT_DARK_MATTER1, new HashSet<BoostType>{BoostType.DarkMatterDropInc}},
-            {BoostQueryType.HULL, new HashSet<BoostType>{BoostType.HullInc}},
-            {BoostQueryType.ABLT_ALL3, new HashSet<BoostType>{BoostType.AbilityValueInc}},
-            {BoostQueryType.WPN_DAMAGE_MG, new HashSet<BoostType>{BoostType.MachineGunDamageInc,BoostType.WeaponDamageInc}},
-            {BoostQueryType.WPN_SPEED_MG, new HashSet<BoostType>{BoostType.MachineGunSpeedInc}},
-            {BoostQueryType.WPN_DAMAGE_MISSILE, new HashSet<BoostType>{BoostType.MissileDamageInc,BoostType.WeaponDamageInc}},
-            {BoostQueryType.ABLT_ALL5, new HashSet<BoostType>{BoostType.AbilityValueInc}}
+            {BoostQueryType.CreditsDropLevel, new HashSet<BoostType>{BoostType.CreditsDropInc}},
+            {BoostQueryType.AbilityValue, new HashSet<BoostType>{BoostType.AbilityValueInc}},
+            {BoostQueryType.LaserDamage, new HashSet<BoostType>{BoostType.AbilityValueInc}},
+            {BoostQueryType.CreditsDrop, new HashSet<BoostType>{BoostType.CreditsDropInc}},
+            {BoostQueryType.DarkMatter, new HashSet<BoostType>{BoostType.DarkMatterDropInc}},
+            {BoostQueryType.Hull, new HashSet<BoostType>{BoostType.HullInc}},
+            {BoostQueryType.BombDamage, new HashSet<BoostType>{BoostType.AbilityValueInc}},
+            {BoostQueryType.MachineGunDamage, new HashSet<BoostType>{BoostType.MachineGunDamageInc,BoostType.WeaponDamageInc}},
+            {BoostQueryType.MachineGunSpeed, new HashSet<BoostType>{BoostType.MachineGunSpeedInc}},
+            {BoostQueryType.MissileDamage, new HashSet<BoostType>{BoostType.MissileDamageInc,BoostType.WeaponDamageInc}},
+            {BoostQueryType.Shield, new HashSet<BoostType>{BoostType.AbilityValueInc}}
         };
 
         //----------------------------------------------------------------------
@@ -487,7 +487,7 @@ namespace aldetor
         /// Example: 0.2, 0.1 and 1.5 give 1.95. With _permanentOnly, both temporary parts are
         /// skipped.
         /// </summary>
-        public double GetBoostedValue(BoostQueryType _queryType, bool _permanentOnly) {
+        public double GetBoostedValue(BoostQueryType _queryType, bool _permanentOnly = false) {
             if (_queryType.isAdditive()) {
                 double boost = 0;
                 boost += GetPermanentBoostValue(_queryType);
@@ -557,7 +557,7 @@ namespace aldetor
             if (permanentBoostDefinitions != null) {
                 for (int i = 0; i < permanentBoostDefinitions.Length; i++) {
                     PermanentBoostConfig item = permanentBoostDefinitions[i];
-                    if (item.Conditions.Evaluate()) {
+                    if (item.Conditions.Evaluate(null)) {
                         evalPermanentBoosts.Add(item);
                         cumulativeChance += item.Chance;
                     }

@@ -118,7 +118,7 @@ namespace aldetor {
 			double reward = SectorBalancing.Instance.GetEnemyCredits(sector) * CreditsFactor * boostFactor;
 			InGameUIController.Instance.AddCreditText(transform.position, reward);
 			WalletManager.Instance.AddCredits(reward);
-			GameProgressManager.Instance.IncrementKilledEnemy();
+			GameProgressManager.Instance.IncrementKilledEnemy(1);
 
 			// Unsubscribing before release keeps the next Reset from adding a second handler.
 			_destructible.Died -= onEnemyDied;

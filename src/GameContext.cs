@@ -193,7 +193,7 @@ namespace aldetor {
 			// Stored in UTC, matching the UtcNow comparison in ShouldShowRatingPopup.
 			ratingPopupTime = DateTime.UtcNow;
 			ratingPopupShownCount++;
-			if (_result != RatingPopupScreen.RatingResult.Cancel) {
+			if (_result != RatingPopupScreen.RatingResult.NoAnswer) {
 				ratingPopupAnswered = true;
 			}
 			saveState();

@@ -1,4 +1,3 @@
-using aldetor.userdata;
 using UnityEngine;
 
 namespace aldetor

@@ -400,7 +400,7 @@ namespace aldetor
                         // tap itself.
                         storeUsedBoost(config);
                         
-                        if (config.Type == InstantBoostType.IdleCredits)
+                        if (config.Type == InstantBoostType.Credits)
                         {
                             double amount = GameUtil.CalculateIdleCredits(config.Amount);
                             // When _doubled is true, the reward is multiplied by three.
@@ -550,7 +550,7 @@ namespace aldetor
                 {
                     // The chest countdown runs only while no command group is active, no cutscene
                     // plays and no boss fight is in progress.
-                    if (groupHandler.State == CommandGroupHandler.CommandGroupHandlerState.Idle &&
+                    if (groupHandler.State == CommandGroupHandler.HandlerState.NoGroupActive &&
                         !TimeManager.CutsceneActive &&
                         !GameProgressManager.Instance.IsBossFightInProgress)
                     {

@@ -162,7 +162,7 @@ namespace aldetor
             triggerGroups = true;
             // Re-enabling only pushes the flow forward if no group is running. Otherwise the next
             // completion event picks it up.
-            if (CommandGroupManager.Instance.CurrentState == CommandGroupManager.State.Idle)
+            if (CommandGroupManager.Instance.CurrentState == statemachine.CommandGroupHandler.HandlerState.NoGroupActive)
             {
                 onCommandGroupCompleted();
             }
@@ -286,7 +286,7 @@ namespace aldetor
                 
                     // The next wave starts only if nothing else started a group during the
                     // transitions.
-                    if (CommandGroupManager.Instance.CurrentState == CommandGroupManager.State.Idle)
+                    if (CommandGroupManager.Instance.CurrentState == statemachine.CommandGroupHandler.HandlerState.NoGroupActive)
                     {
                         // trigger followup sector -> wait for completion
                         onCommandGroupCompleted();

@@ -168,7 +168,7 @@ namespace aldetor
 
                 // Time is already restored above. Each branch below that opens another screen
                 // pauses it again.
-                if (_resolution == FacebookConflictScreen.FacebookConflictResolution.Cancel)
+                if (_resolution == FacebookConflictScreen.FacebookConflictResolution.Logout)
                 {
                     // Cancel logs out, clears the conflict and re-initialises the user service.
                     FacebookManager.Instance.LogOut();
@@ -321,7 +321,7 @@ namespace aldetor
             {
                 // A Facebook account conflict takes precedence over a newer cloud save. If neither
                 // holds, the click does nothing.
-                if(MicroFireUserService.Instance.HasConflict && MicroFireUserService.Instance.Conflict == MicroFireUserService.ConflictReason.FacebookConflict)
+                if(MicroFireUserService.Instance.HasConflict && MicroFireUserService.Instance.Conflict == MicroFireUserService.ConflictType.Facebook)
                 {
                     handleFacebookConflict();
                 }

@@ -1,7 +1,6 @@
 using aldetor.config;
 using aldetor.savegame;
 using UnityEngine;
-using SimpleJSON;
 using System;
 
 namespace aldetor

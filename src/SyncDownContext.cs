@@ -40,7 +40,7 @@ namespace aldetor
 
 			MicroFireSavegameService.Instance.PullCompleted += onPullCompleted;
 			MicroFireSavegameService.Instance.PullProgressUpdated += onPullProgressUpdated;
-			MicroFireSavegameService.Instance.SyncPull(restorePublicMode: false);
+			MicroFireSavegameService.Instance.SyncPull(false);
 		}
 		
 		void onPullProgressUpdated (float _progress)

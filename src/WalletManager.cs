@@ -378,10 +378,11 @@ namespace aldetor
 
             // Deferred to the next frame; runs on every add, even with zero or when the button is
             // already enabled.
-            GameLifecycle.Instance.OnNextFrame(() =>
+            GlobalTaskQueue.Instance.AddDelayableTask(() =>
             {
                 TutorialManager.Instance.ActivateUI("MISSILE_STORM_BUTTON");
                 TutorialManager.Instance.SetTutorialKey("ENABLED_MISSILE_STORM_BUTTON", true);
+                return true;
             });
 
 				if (_withEvent)

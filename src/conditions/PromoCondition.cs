@@ -24,7 +24,7 @@ namespace aldetor.conditions {
 			double left = 0;
 
 			// With a null Promotion, the count is over all promotions.
-			if ( Type == PromoConditionType.PromotionCount ) {
+			if ( Type == PromoConditionType.PromoCount ) {
 
 				if ( Promotion != null ) {
 					left = PromotionManager.Instance.GetPromotionCount( Promotion );

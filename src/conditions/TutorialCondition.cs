@@ -19,7 +19,7 @@ namespace aldetor.conditions {
 
 		public bool Evaluate (statemachine.StateMachineContext _ctx) {
 
-			if ( Type == TutorialConditionType.TutorialKey ) {
+			if ( Type == TutorialConditionType.KeyExists ) {
 
 				return BoolComp.eval( TutorialManager.Instance.ExistsTutorialKey( Key ) );
 			}

@@ -17,19 +17,19 @@ namespace aldetor.config {
 		/// missiles, laser and ability alike.
 		/// </summary>
 		private static readonly Dictionary <BoostQueryType,HashSet<ShipPartModifierType>> lookup = new Dictionary<BoostQueryType,HashSet<ShipPartModifierType>> {
-			{BoostQueryType.GoldBoost,               				new HashSet<ShipPartModifierType>() {ShipPartModifierType.Gold}},
+			{BoostQueryType.CreditsDropLevel,               				new HashSet<ShipPartModifierType>() {ShipPartModifierType.Gold}},
 			{BoostQueryType.MachineGunDamage,        				new HashSet<ShipPartModifierType>() {ShipPartModifierType.MachineGunDmg,ShipPartModifierType.Damage}},
-			{BoostQueryType.MissilesDamage,         				new HashSet<ShipPartModifierType>() {ShipPartModifierType.MissileDmg,ShipPartModifierType.Damage}},
+			{BoostQueryType.MissileDamage,         				new HashSet<ShipPartModifierType>() {ShipPartModifierType.MissileDmg,ShipPartModifierType.Damage}},
 			
-			{BoostQueryType.MagnetSize,              				new HashSet<ShipPartModifierType>() {ShipPartModifierType.Hull}},
+			{BoostQueryType.Hull,              				new HashSet<ShipPartModifierType>() {ShipPartModifierType.Hull}},
 			{BoostQueryType.AbilityDamage,           				new HashSet<ShipPartModifierType>() {ShipPartModifierType.AbilityDmg,ShipPartModifierType.Damage}},
 			{BoostQueryType.LaserDamage,             				new HashSet<ShipPartModifierType>() {ShipPartModifierType.LaserDmg,ShipPartModifierType.Damage}},
-			{BoostQueryType.ShieldBoost,             				new HashSet<ShipPartModifierType>() {ShipPartModifierType.Shield}},
-			{BoostQueryType.BonusPlanetAbility,      				new HashSet<ShipPartModifierType>() {ShipPartModifierType.AbilityDmg,ShipPartModifierType.Damage} },
-			{BoostQueryType.BonusPlanetMissileCount, 			 	new HashSet<ShipPartModifierType>() {ShipPartModifierType.AutoTapMissiles} },
+			{BoostQueryType.Shield,             				new HashSet<ShipPartModifierType>() {ShipPartModifierType.Shield}},
+			{BoostQueryType.BombDamage,      				new HashSet<ShipPartModifierType>() {ShipPartModifierType.AbilityDmg,ShipPartModifierType.Damage} },
+			{BoostQueryType.AutoTapMissileCount, 			 	new HashSet<ShipPartModifierType>() {ShipPartModifierType.AutoTapMissiles} },
 			
-			{BoostQueryType.MissileCount,                    		new HashSet<ShipPartModifierType>() {ShipPartModifierType.MissileCount} },
-			{BoostQueryType.Crit,										new HashSet<ShipPartModifierType>() {ShipPartModifierType.CritDmg} },
+			{BoostQueryType.MissileMultiplicator,                    		new HashSet<ShipPartModifierType>() {ShipPartModifierType.MissileCount} },
+			{BoostQueryType.CritFactor,										new HashSet<ShipPartModifierType>() {ShipPartModifierType.CritDmg} },
 			{BoostQueryType.CritChance,									new HashSet<ShipPartModifierType>() {ShipPartModifierType.CritChance} },
 
 		};

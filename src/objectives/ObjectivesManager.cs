@@ -164,7 +164,7 @@ namespace aldetor.objectives
 
         bool matchObjectiveToAbility(ObjectiveConfig.ObjectiveType _type, ShipAbilityType _abilityType)
         {
-            if (_type == ObjectiveConfig.ObjectiveType.UseScreenBomb && _abilityType == ShipAbilityType.Bomb)
+            if (_type == ObjectiveConfig.ObjectiveType.UseScreenBomb && _abilityType == ShipAbilityType.Bomb_Bomb)
             {
                 return true;
             }

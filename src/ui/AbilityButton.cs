@@ -134,7 +134,7 @@ namespace aldetor.ui
 				state = _state;
 			}
 
-			if (!blocked && state == AbilityState.Ready)
+			if (!blocked && state == AbilityState.Available)
 			{
 				timerActive = false;
 				DisabledImage.gameObject.SetActive(false);
@@ -142,7 +142,7 @@ namespace aldetor.ui
 				Button.Button.interactable = true;
 			}
 				
-			if ((blocked && state == AbilityState.Ready )|| state == AbilityState.Active)
+			if ((blocked && state == AbilityState.Available )|| state == AbilityState.Active)
 			{
 				timerActive = false;
 				DisabledImage.alpha = 1f;

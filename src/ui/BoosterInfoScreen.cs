@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using aldetor.items;
 using aldetor.config;
+using aldetor.util;
 
 namespace aldetor.ui
 {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using aldetor.config;
 using aldetor.items;
 using aldetor.statistics;
-using aldetor.windows;
 using aldetor.tracking;
 using aldetor.util;
 

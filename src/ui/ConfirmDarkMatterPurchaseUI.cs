@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using aldetor.ToBeRenamed;
 using aldetor.config;
 using aldetor.util;
 using aldetor.balancing;
-using aldetor.config.effect;
 
 namespace aldetor.ui {
     /// <summary>

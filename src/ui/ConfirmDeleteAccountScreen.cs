@@ -1,13 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using aldetor.special;
 using aldetor;
 using aldetor.util;
 using aldetor.config;
 using aldetor.tracking;
 using aldetor.ui;
-using aldetor.userInterface.Screen;
 
 namespace aldetor.ui
 {

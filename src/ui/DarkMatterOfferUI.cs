@@ -3,7 +3,6 @@ using System;
 using aldetor.util;
 using UnityEngine.UI;
 using aldetor.balancing;
-using aldetor.ToBeRenamed;
 
 namespace aldetor.ui {
 	/// <summary>

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using aldetor.util;
 using aldetor.tracking;
-using aldetor.levels;
 
 namespace aldetor.ui
 {

@@ -2,11 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using aldetor.ToBeRenamed;
 using aldetor.util;
 using aldetor.balancing;
 using aldetor.config;
-using aldetor.config.effect;
 
 namespace aldetor.ui {
 	/// <summary>

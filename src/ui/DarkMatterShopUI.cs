@@ -2,10 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using aldetor.util;
-using aldetor.ToBeRenamed;
 using aldetor.balancing;
 using aldetor.config;
-using aldetor.config.effect;
 
 namespace aldetor.ui {
 	/// <summary>

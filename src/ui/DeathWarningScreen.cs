@@ -1,12 +1,10 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using aldetor.special;
 using aldetor;
 using aldetor.ui;
 using aldetor.util;
 using aldetor.config;
-using aldetor.resources;
 using aldetor.tracking;
 
 namespace aldetor.ui

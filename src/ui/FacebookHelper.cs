@@ -1,20 +1,9 @@
 using UnityEngine;
-using aldetor.special;
 using aldetor;
-using aldetor.resources;
 using aldetor.config;
-using aldetor.userInterface.Screen;
-using aldetor.logic;
-using aldetor.structs;
 using aldetor.ui;
-using aldetor.factories.TurretFactory;
-using aldetor.objects.shared;
-using aldetor.save;
-using aldetor.objects.projectiles;
-using aldetor.deck;
 using aldetor.util;
 using aldetor.tracking;
-using aldetor.networking;
 using aldetor.microfire;
 using Facebook.Unity;
 

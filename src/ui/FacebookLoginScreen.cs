@@ -224,7 +224,7 @@ namespace aldetor.ui
 
 		public override SerializableData Serialize()
 		{
-			return new SerializableData();
+			return new SerializableData(1);
 		}
 		public override void Deserialize(SerializableData _data)
 		{}

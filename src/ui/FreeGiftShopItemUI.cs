@@ -65,7 +65,7 @@ namespace aldetor.ui
 		{
 			Lifecycle.Instance.SwitchBackFromAdvertismentMode ();
 			BuyButton.Button.interactable = true;
-			TrackingUtility.TrackAdvertismentPopup ("freeGift", showAd:false ,showPopup : true, success:_showResult==ShowResult.Finished);
+			TrackingUtility.TrackAdvertismentPopup ("freeGift", false, true, _showResult==ShowResult.Finished, false);
 			if (_showResult == ShowResult.Finished)
 			{
 				ShopStatistics.Instance.AddPurchase (ShopItem.TrackingId);

@@ -4,7 +4,6 @@ using aldetor.microfire;
 using aldetor.config;
 using aldetor.items;
 using aldetor.statistics;
-using aldetor.windows;
 using aldetor.util;
 
 namespace aldetor.ui

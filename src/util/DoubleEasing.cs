@@ -32,56 +32,56 @@ namespace aldetor.util
             // Enum values left unassigned below keep a null entry, and using one fails when
             // Increase or SetTime invokes it.
             easingLookup = new EasingDoubleEquationDelegate[max + 1];
-            easingLookup[(int)SplineEasing.LINEAR] = EasingDoubleEquations.Linear;
-            easingLookup[(int)SplineEasing.QUAD_IN] = EasingDoubleEquations.QuadEaseIn;
-            easingLookup[(int)SplineEasing.QUAD_OUT] = EasingDoubleEquations.QuadEaseOut;
-            easingLookup[(int)SplineEasing.QUAD_INOUT] = EasingDoubleEquations.QuadEaseInOut;
-            easingLookup[(int)SplineEasing.QUAD_OUTIN] = EasingDoubleEquations.QuadEaseOutIn;
+            easingLookup[(int)SplineEasing.Linear] = EasingDoubleEquations.Linear;
+            easingLookup[(int)SplineEasing.QuadIn] = EasingDoubleEquations.QuadEaseIn;
+            easingLookup[(int)SplineEasing.QuadOut] = EasingDoubleEquations.QuadEaseOut;
+            easingLookup[(int)SplineEasing.QuadInOut] = EasingDoubleEquations.QuadEaseInOut;
+            easingLookup[(int)SplineEasing.QuadOutIn] = EasingDoubleEquations.QuadEaseOutIn;
 
-            easingLookup[(int)SplineEasing.EXPO_IN] = EasingDoubleEquations.ExpoEaseIn;
-            easingLookup[(int)SplineEasing.EXPO_OUT] = EasingDoubleEquations.ExpoEaseOut;
-            easingLookup[(int)SplineEasing.EXPO_INOUT] = EasingDoubleEquations.ExpoEaseInOut;
-            easingLookup[(int)SplineEasing.EXPO_OUTIN] = EasingDoubleEquations.ExpoEaseOutIn;
+            easingLookup[(int)SplineEasing.ExpoIn] = EasingDoubleEquations.ExpoEaseIn;
+            easingLookup[(int)SplineEasing.ExpoOut] = EasingDoubleEquations.ExpoEaseOut;
+            easingLookup[(int)SplineEasing.ExpoInOut] = EasingDoubleEquations.ExpoEaseInOut;
+            easingLookup[(int)SplineEasing.ExpoOutIn] = EasingDoubleEquations.ExpoEaseOutIn;
 
-            easingLookup[(int)SplineEasing.CIRC_IN] = EasingDoubleEquations.CircEaseIn;
-            easingLookup[(int)SplineEasing.CIRC_OUT] = EasingDoubleEquations.CircEaseOut;
-            easingLookup[(int)SplineEasing.CIRC_INOUT] = EasingDoubleEquations.CircEaseInOut;
-            easingLookup[(int)SplineEasing.CIRC_OUTIN] = EasingDoubleEquations.CircEaseOutIn;
+            easingLookup[(int)SplineEasing.CircIn] = EasingDoubleEquations.CircEaseIn;
+            easingLookup[(int)SplineEasing.CircOut] = EasingDoubleEquations.CircEaseOut;
+            easingLookup[(int)SplineEasing.CircInOut] = EasingDoubleEquations.CircEaseInOut;
+            easingLookup[(int)SplineEasing.CircOutIn] = EasingDoubleEquations.CircEaseOutIn;
 
-            easingLookup[(int)SplineEasing.BOUNCE_IN] = EasingDoubleEquations.BounceEaseIn;
-            easingLookup[(int)SplineEasing.BOUNCE_OUT] = EasingDoubleEquations.BounceEaseOut;
-            easingLookup[(int)SplineEasing.BOUNCE_INOUT] = EasingDoubleEquations.BounceEaseInOut;
-            easingLookup[(int)SplineEasing.BOUNCE_OUTIN] = EasingDoubleEquations.BounceEaseOutIn;
+            easingLookup[(int)SplineEasing.BounceIn] = EasingDoubleEquations.BounceEaseIn;
+            easingLookup[(int)SplineEasing.BounceOut] = EasingDoubleEquations.BounceEaseOut;
+            easingLookup[(int)SplineEasing.BounceInOut] = EasingDoubleEquations.BounceEaseInOut;
+            easingLookup[(int)SplineEasing.BounceOutIn] = EasingDoubleEquations.BounceEaseOutIn;
 
-            easingLookup[(int)SplineEasing.BACK_IN] = EasingDoubleEquations.BackEaseIn;
-            easingLookup[(int)SplineEasing.BACK_OUT] = EasingDoubleEquations.BackEaseOut;
-            easingLookup[(int)SplineEasing.BACK_INOUT] = EasingDoubleEquations.BackEaseInOut;
-            easingLookup[(int)SplineEasing.BACK_OUTIN] = EasingDoubleEquations.BackEaseOutIn;
+            easingLookup[(int)SplineEasing.BackIn] = EasingDoubleEquations.BackEaseIn;
+            easingLookup[(int)SplineEasing.BackOut] = EasingDoubleEquations.BackEaseOut;
+            easingLookup[(int)SplineEasing.BackInOut] = EasingDoubleEquations.BackEaseInOut;
+            easingLookup[(int)SplineEasing.BackOutIn] = EasingDoubleEquations.BackEaseOutIn;
 
-            easingLookup[(int)SplineEasing.SINE_IN] = EasingDoubleEquations.SineEaseIn;
-            easingLookup[(int)SplineEasing.SINE_OUT] = EasingDoubleEquations.SineEaseOut;
-            easingLookup[(int)SplineEasing.SINE_INOUT] = EasingDoubleEquations.SineEaseInOut;
-            easingLookup[(int)SplineEasing.SINE_OUTIN] = EasingDoubleEquations.SineEaseOutIn;
+            easingLookup[(int)SplineEasing.SineIn] = EasingDoubleEquations.SineEaseIn;
+            easingLookup[(int)SplineEasing.SineOut] = EasingDoubleEquations.SineEaseOut;
+            easingLookup[(int)SplineEasing.SineInOut] = EasingDoubleEquations.SineEaseInOut;
+            easingLookup[(int)SplineEasing.SineOutIn] = EasingDoubleEquations.SineEaseOutIn;
 
-            easingLookup[(int)SplineEasing.CUBIC_IN] = EasingDoubleEquations.CubicEaseIn;
-            easingLookup[(int)SplineEasing.CUBIC_OUT] = EasingDoubleEquations.CubicEaseOut;
-            easingLookup[(int)SplineEasing.CUBIC_INOUT] = EasingDoubleEquations.CubicEaseInOut;
-            easingLookup[(int)SplineEasing.CUBIC_OUTIN] = EasingDoubleEquations.CubicEaseOutIn;
+            easingLookup[(int)SplineEasing.CubicIn] = EasingDoubleEquations.CubicEaseIn;
+            easingLookup[(int)SplineEasing.CubicOut] = EasingDoubleEquations.CubicEaseOut;
+            easingLookup[(int)SplineEasing.CubicInOut] = EasingDoubleEquations.CubicEaseInOut;
+            easingLookup[(int)SplineEasing.CubicOutIn] = EasingDoubleEquations.CubicEaseOutIn;
 
-            easingLookup[(int)SplineEasing.QUART_IN] = EasingDoubleEquations.QuartEaseIn;
-            easingLookup[(int)SplineEasing.QUART_OUT] = EasingDoubleEquations.QuartEaseOut;
-            easingLookup[(int)SplineEasing.QUART_INOUT] = EasingDoubleEquations.QuartEaseInOut;
-            easingLookup[(int)SplineEasing.QUART_OUTIN] = EasingDoubleEquations.QuartEaseOutIn;
+            easingLookup[(int)SplineEasing.QuartIn] = EasingDoubleEquations.QuartEaseIn;
+            easingLookup[(int)SplineEasing.QuartOut] = EasingDoubleEquations.QuartEaseOut;
+            easingLookup[(int)SplineEasing.QuartInOut] = EasingDoubleEquations.QuartEaseInOut;
+            easingLookup[(int)SplineEasing.QuartOutIn] = EasingDoubleEquations.QuartEaseOutIn;
 
-            easingLookup[(int)SplineEasing.QUINT_IN] = EasingDoubleEquations.QuintEaseIn;
-            easingLookup[(int)SplineEasing.QUINT_OUT] = EasingDoubleEquations.QuintEaseOut;
-            easingLookup[(int)SplineEasing.QUINT_INOUT] = EasingDoubleEquations.QuintEaseInOut;
-            easingLookup[(int)SplineEasing.QUINT_OUTIN] = EasingDoubleEquations.QuintEaseOutIn;
+            easingLookup[(int)SplineEasing.QuintIn] = EasingDoubleEquations.QuintEaseIn;
+            easingLookup[(int)SplineEasing.QuintOut] = EasingDoubleEquations.QuintEaseOut;
+            easingLookup[(int)SplineEasing.QuintInOut] = EasingDoubleEquations.QuintEaseInOut;
+            easingLookup[(int)SplineEasing.QuintOutIn] = EasingDoubleEquations.QuintEaseOutIn;
 
-            easingLookup[(int)SplineEasing.ELASTIC_IN] = EasingDoubleEquations.ElasticEaseIn;
-            easingLookup[(int)SplineEasing.ELASTIC_OUT] = EasingDoubleEquations.ElasticEaseOut;
-            easingLookup[(int)SplineEasing.ELASTIC_INOUT] = EasingDoubleEquations.ElasticEaseInOut;
-            easingLookup[(int)SplineEasing.ELASTIC_OUTIN] = EasingDoubleEquations.ElasticEaseOutIn;
+            easingLookup[(int)SplineEasing.ElasticIn] = EasingDoubleEquations.ElasticEaseIn;
+            easingLookup[(int)SplineEasing.ElasticOut] = EasingDoubleEquations.ElasticEaseOut;
+            easingLookup[(int)SplineEasing.ElasticInOut] = EasingDoubleEquations.ElasticEaseInOut;
+            easingLookup[(int)SplineEasing.ElasticOutIn] = EasingDoubleEquations.ElasticEaseOutIn;
         }
 
         public DoubleEasing(double _from, double _to, double _duration, SplineEasing _easing)

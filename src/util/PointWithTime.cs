@@ -1,4 +1,3 @@
-using RSG;
 using UnityEngine;
 
 namespace aldetor.util

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine's Mathf (headless engine stand-in).
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public static float Abs(float f) => Math.Abs(f);
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+        public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
+        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+
+        /// <summary>Rounds half to even, like Math.Round.</summary>
+        public static int RoundToInt(float f) => (int)Math.Round(f);
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine's Vector2 (headless engine stand-in).
+namespace UnityEngine
+{
+    public struct Vector2
+    {
+        public float x, y;
+
+        public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+        public static Vector2 zero => new Vector2(0f, 0f);
+
+        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
+        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
+    }
+}
