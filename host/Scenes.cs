@@ -9,9 +9,9 @@ using UnityEngine.EventSystems;
 namespace Host
 {
     /// <summary>
-    /// The game's scenes as lists of root objects: which components sit on them, and the prefab
-    /// fields whose type is abstract (screens, highlights), which a blank placeholder can't fill.
-    /// Everything else is left to the engine's blank placeholders.
+    /// The game's scenes as lists of root objects: which components sit on them, and what a blank
+    /// placeholder can't fill: fields of an abstract type (screens, highlights), pooled prefabs that
+    /// need their own pool Id and component, an animation's clips. The rest is left to the engine.
     /// </summary>
     public static class Scenes
     {
@@ -42,7 +42,10 @@ namespace Host
 
         static void IdleReward()
         {
-            Root<IdleRewardScreen>("IdleRewardScreen").LoadingSpinner = Pooled("LoadingSpinner");
+            IdleRewardScreen idleReward = Root<IdleRewardScreen>("IdleRewardScreen");
+            idleReward.LoadingSpinner = Pooled("LoadingSpinner");
+            idleReward.StartClip = Clip(idleReward.GetComponent<Animation>(), "IdleRewardStart");
+            idleReward.EndClip = Clip(idleReward.GetComponent<Animation>(), "IdleRewardEnd");
             Root<EventSystem>("EventSystem");
         }
 
@@ -182,6 +185,17 @@ namespace Host
         static T Root<T>(string _name) where T : Component
         {
             return new GameObject(_name).AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A clip held by the animation (a blank clip plays for 0 s).
+        /// </summary>
+        static AnimationClip Clip(Animation _animation, string _name)
+        {
+            AnimationClip clip = new AnimationClip();
+            clip.name = _name;
+            _animation.AddClip(clip, _name);
+            return clip;
         }
 
         static void Controller(ScreenController.ScreenType _type)

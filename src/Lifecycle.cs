@@ -573,6 +573,7 @@ namespace aldetor
 				// Stored credentials are applied before the user service initializes.
 				aldetor.microfire.MicroFireUserService.Instance.SetCredentials(gameCtx.MifroFireUser, gameCtx.MicroFirePassword);
 			}
+			aldetor.microfire.MicroFireUserService.Instance.CredentialsReceived += onMicroFireCredentialsReceived;
 			aldetor.microfire.MicroFireUserService.Instance.Initialize();
 
 			FacebookManager.Instance.ActivateApp();

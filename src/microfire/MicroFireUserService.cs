@@ -224,6 +224,9 @@ namespace aldetor.microfire
 					password = response.password;
 					// Saved before logging in, so the new account survives a failed login.
 					saveState();
+					if(CredentialsReceived != null){
+						CredentialsReceived(userId, password);
+					}
 					loginWithCredentials();
 				}
 			}
@@ -302,6 +305,7 @@ namespace aldetor.microfire
 		}
 		
 		public event Action SessionIdReceived = null;
+		public event Action<string, string> CredentialsReceived = null;
 		
 		/// <summary>
 		/// Gets a value indicating whether this instance has a session id.

@@ -24,7 +24,7 @@ namespace UnityEngine
     /// <summary>Plays its clips by name, one at a time; a clip plays until its length has passed at the state's speed.</summary>
     public class Animation : Behaviour
     {
-        [SerializeField] private AnimationClip clip;
+        [SerializeField] private AnimationClip clip = null;
         [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
         private readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 
@@ -126,7 +126,7 @@ namespace UnityEngine
     /// <summary>Plays for its duration (game time, times playbackSpeed) each time its object becomes active, when playOnAwake is set.</summary>
     public class ParticleSystem : Component
     {
-        [SerializeField] private float duration;
+        [SerializeField] private float duration = 0f;
         [SerializeField] private bool playOnAwake = true;
         private float elapsed;
         private bool playing;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Debug: messages go to the console and to Engine.LogLines (headless engine stand-in).
+// Stand-in for UnityEngine's Debug: messages go to the console and to Engine.LogLines; the context object is not shown (headless).
 using System;
 using StandIn;
 
@@ -8,32 +8,32 @@ namespace UnityEngine
     {
         public static void Log(object _message)
         {
-            Write("", _message, null);
+            Write("", _message);
         }
 
         public static void LogWarning(object _message)
         {
-            Write("[W] ", _message, null);
+            Write("[W] ", _message);
         }
 
         public static void LogWarning(object _message, Object _context)
         {
-            Write("[W] ", _message, _context);
+            Write("[W] ", _message);
         }
 
         public static void LogError(object _message)
         {
-            Write("[E] ", _message, null);
+            Write("[E] ", _message);
         }
 
         public static void LogError(object _message, Object _context)
         {
-            Write("[E] ", _message, _context);
+            Write("[E] ", _message);
         }
 
-        private static void Write(string _prefix, object _message, Object _context)
+        private static void Write(string _prefix, object _message)
         {
-            string line = _prefix + (_message ?? "Null") + ((object)_context != null ? " (" + _context.name + ")" : "");
+            string line = _prefix + (_message ?? "Null");
             lock (Engine.LogLines)
             {
                 Engine.LogLines.Add(line);

@@ -139,12 +139,20 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>A field's reference: "./A/B" inside the prefab (root: "."), else a Resources path.</summary>
+        /// <summary>A field's reference: "./A/B" inside the prefab (root: "."), else a Resources path; a "#Component"
+        /// suffix names the component to take where the field's type doesn't (e.g. a List of Object).</summary>
         private static Object Resolve(string _path, Type _type, GameObject _root)
         {
             if (string.IsNullOrEmpty(_path))
             {
                 return null;
+            }
+            int hash = _path.IndexOf('#');
+            if (hash >= 0)
+            {
+                string component = _path.Substring(hash + 1);
+                GameObject owner = Resolve(_path.Substring(0, hash), typeof(GameObject), _root) as GameObject;
+                return owner?.components.FirstOrDefault(c => !c.destroyed && (c.GetType().Name == component || c.GetType().FullName == component));
             }
             Object target;
             if (_root != null && (_path == "." || _path.StartsWith("./")))
@@ -177,7 +185,10 @@ namespace UnityEngine
             if (!types.TryGetValue(_name, out Type type))
             {
                 type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(_name)).FirstOrDefault(t => t != null);
-                types[_name] = type;
+                if (type != null)
+                {
+                    types[_name] = type;
+                }
             }
             return type;
         }

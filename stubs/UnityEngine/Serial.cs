@@ -28,8 +28,8 @@ namespace StandIn
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly
-                        && IsStored(f.FieldType, false))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly
+                        && !f.IsDefined(typeof(NonSerializedAttribute), false) && IsStored(f.FieldType, false))
                     {
                         result.Add(f);
                     }
@@ -68,7 +68,7 @@ namespace StandIn
 
         private static bool IsSerializable(Type _t)
         {
-            return (_t.Attributes & TypeAttributes.Serializable) != 0 && !_t.IsGenericType
+            return _t.IsDefined(typeof(SerializableAttribute), false) && !_t.IsGenericType
                 && !(_t.Namespace ?? "").StartsWith("System") && !typeof(Delegate).IsAssignableFrom(_t);
         }
 
