@@ -12,7 +12,7 @@ namespace Game.Tests
         [Fact]
         public void DailyRaffleGivesOneRewardADay()
         {
-            TutorialTests.StartFresh();
+            GameRun.StartFresh();
             DailyRaffleManager raffle = DailyRaffleManager.Instance;
             Assert.True(raffle.IsRewardAvailable);
 
@@ -20,7 +20,7 @@ namespace Game.Tests
             Assert.Same(raffle.GetThisMonthsList()[0], reward.Reward);
             Assert.False(raffle.IsRewardAvailable);
 
-            TutorialTests.Restart();
+            GameRun.Restart();
             raffle = DailyRaffleManager.Instance;
             Assert.False(raffle.IsRewardAvailable);
             Assert.Equal(1, raffle.GetTakenDaysOfThisMonth());

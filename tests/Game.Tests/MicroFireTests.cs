@@ -1,8 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using aldetor.microfire;
 using StandIn;
 using Xunit;
@@ -12,21 +8,7 @@ namespace Game.Tests
     [Collection("GameState")]
     public class MicroFireTests : IDisposable
     {
-        readonly MicroFireServer.Server server;
-
-        /// <summary>
-        /// The server stand-in on a free port, with the game's backend host mapped onto it.
-        /// </summary>
-        public MicroFireTests()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server = new MicroFireServer.Server(port, null);
-            server.Start();
-            Environment.SetEnvironmentVariable("GAME_HOST_MAP", "backend-api.example=127.0.0.1:" + port);
-        }
+        readonly MicroFireServer.Server server = GameRun.StartServer();
 
         public void Dispose()
         {
@@ -45,24 +27,19 @@ namespace Game.Tests
 
         static void StepUntil(Func<bool> _done)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!_done() && watch.Elapsed.TotalSeconds < 20)
-            {
-                Engine.Step();
-                Thread.Sleep(2);
-            }
+            GameRun.StepUntil(_done, 600f, true);
         }
 
         [Fact]
         public void FirstBootRegistersAndNextBootLogsInWithSavedCredentials()
         {
-            TutorialTests.StartFresh();
+            GameRun.StartFresh();
             BootUntilSession();
             Assert.True(MicroFireUserService.Instance.HasSessionId);
             string userId = MicroFireUserService.Instance.UserId;
             Assert.True(server.Users.ContainsKey(userId));
 
-            TutorialTests.Restart();
+            GameRun.Restart();
             BootUntilSession();
             Assert.True(MicroFireUserService.Instance.HasSessionId);
             Assert.Equal(userId, MicroFireUserService.Instance.UserId);
@@ -73,7 +50,7 @@ namespace Game.Tests
         [Fact]
         public void StaleSessionGets401AndLogsInAgain()
         {
-            TutorialTests.StartFresh();
+            GameRun.StartFresh();
             BootUntilSession();
             string stale = MicroFireUserService.Instance.SessionId;
             Assert.NotNull(stale);

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Reflection;
 using aldetor;
 using aldetor.savegame;
 using StandIn;
@@ -11,23 +8,10 @@ namespace Game.Tests
     [Collection("GameState")]
     public class SaveGameTests
     {
-        /// <summary>
-        /// A new run of the game: no live objects, and the lazy singletons are built anew from the files.
-        /// </summary>
-        static void restart()
-        {
-            Engine.Reset();
-            foreach (Type t in new[] { typeof(SaveGameManager), typeof(GameContext), typeof(SettingsManager), typeof(WalletManager) })
-            {
-                t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            }
-        }
-
         [Fact]
         public void SettingAndWalletComeBackFromTheirFiles()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "savegame-test-" + Guid.NewGuid()));
-            restart();
+            GameRun.StartFresh();
             Engine.RunFor(0.1f);
             Assert.False(SettingsManager.DisableDamageNumbers);
             SettingsManager.Instance.SetDisableDamageNumbers(true);
@@ -37,7 +21,9 @@ namespace Game.Tests
             Engine.Pause(true);
             Engine.Pause(false);
 
-            restart();
+            // A new run without an orderly exit: only what was stored comes back.
+            Engine.Reset();
+            GameRun.ForgetSingletons();
             Engine.RunFor(0.1f);
             Assert.True(SettingsManager.DisableDamageNumbers);
             Assert.Equal(1234, WalletManager.Instance.Credits);
