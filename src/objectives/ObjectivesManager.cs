@@ -285,6 +285,8 @@ namespace aldetor.objectives
         public void Activate()
         {
             active = true;
+            while (activeObjectives.Count < 3)
+                fillObjectives();
             saveState();
         }
         

@@ -116,8 +116,10 @@ namespace aldetor.ui
 			
 				PremiumRewardScreen.Config rewardConfig = ShopHelper.Instance.CreateRewardConfig();
 				rewardConfig.Intro = PremiumRewardScreen.IntroType.DailyRaffle;
-				// Credits have no setter here, so a credit reward shows the effect with no amount
-				// set.
+				if (reward.Reward.Type == DailyRaffleConfig.DailyRaffleRewardType.Credits)
+				{
+					rewardConfig.SetCredits(reward.Reward.Amount, reward.Transaction);
+				}
 				if (reward.Reward.Type == DailyRaffleConfig.DailyRaffleRewardType.RepairKit)
 				{
 					rewardConfig.SetReapirKits(reward.Reward.Amount, reward.Transaction);

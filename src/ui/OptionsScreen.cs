@@ -164,6 +164,7 @@ namespace aldetor.ui
 
 		private void onHangarButton()
 		{
+			Lifecycle.Instance.switchState(Lifecycle.LifecycleState.Hangar);
 		}
 		
 		private void onSupportButton()

@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -31,6 +33,8 @@ namespace MicroFireServer
         private readonly JsonArray devMsgs = new JsonArray();
         private readonly JsonArray broadcasts = new JsonArray();
         private readonly HttpListener listener = new HttpListener();
+        /// <summary>The body of the POST being answered (requests are answered one at a time).</summary>
+        private string rawBody;
 
         public Server(int _port, string _dataFile)
         {
@@ -116,7 +120,8 @@ namespace MicroFireServer
             NameValueCollection p = req.QueryString;
             if (req.HttpMethod == "POST")
             {
-                p = HttpUtility.ParseQueryString(new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd());
+                rawBody = new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd();
+                p = HttpUtility.ParseQueryString(rawBody);
             }
             int status = 200;
             JsonNode body;
@@ -200,6 +205,11 @@ namespace MicroFireServer
             }
             if (_path == "/v1/tracker" && action == "track")
             {
+                if (_p["hash"] != Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(_p["data"] + "YOUR_HASH_KEY"))))
+                {
+                    _status = 400;
+                    return null;
+                }
                 foreach (string ev in _p["data"].Split("##"))
                 {
                     user.AckSeq = Math.Max(user.AckSeq, (int)JsonNode.Parse(ev)["seq"]);
@@ -254,10 +264,15 @@ namespace MicroFireServer
             return new JsonObject { ["fileId"] = _fileId, ["data"] = f?["data"]?.DeepClone(), ["hash"] = f?["hash"]?.DeepClone(), ["playtime"] = f?["playtime"]?.DeepClone() ?? 0 };
         }
 
-        /// <summary>The signature is keyed with the game's placeholder API key: only its presence is checked.</summary>
+        /// <summary>
+        /// The signature is checked as the game makes it, with the game's placeholder API key: an HMAC (keyed with an
+        /// HMAC of the timestamp) of the body without auth, values lowercased.
+        /// </summary>
         private JsonNode batchUpdate(User _user, NameValueCollection _p, ref int _status)
         {
-            if (_p["timestamp"] == null || _p["auth"] == null || _p["batch"] == null)
+            string signedBody = string.Join("&", rawBody.Split('&').Where(kv => !kv.StartsWith("auth=")).Select(kv => kv.Substring(0, kv.IndexOf('=') + 1) + kv.Substring(kv.IndexOf('=') + 1).ToLowerInvariant()));
+            byte[] key = HMACSHA256.HashData(Encoding.UTF8.GetBytes("aldetorYOUR_API_KEY"), Encoding.UTF8.GetBytes(_p["timestamp"] ?? ""));
+            if (_p["auth"] != Convert.ToBase64String(HMACSHA256.HashData(key, Encoding.UTF8.GetBytes(signedBody))) || _p["batch"] == null)
             {
                 _status = 400;
                 return null;

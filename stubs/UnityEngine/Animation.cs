@@ -65,9 +65,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The clip is kept with the component's clips, so copies made by Instantiate play it too.</summary>
         public void AddClip(AnimationClip _clip, string _newName)
         {
             states[_newName] = new AnimationState { length = _clip.length };
+            if (_clip.name == _newName && !clips.Contains(_clip))
+            {
+                clips.Add(_clip);
+            }
         }
 
         public bool IsPlaying(string _name)

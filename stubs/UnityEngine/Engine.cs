@@ -30,6 +30,7 @@ namespace StandIn
         internal static readonly List<Component> Tickers = new List<Component>();
         internal static readonly HashSet<KeyCode> pressedKeys = new HashSet<KeyCode>();
         internal static float time;
+        internal static float away;
         internal static string ActiveScene = "";
         internal static int assetDepth;
 
@@ -112,6 +113,12 @@ namespace StandIn
             Step((int)Math.Ceiling(_seconds / FrameTime - 1e-4));
         }
 
+        /// <summary>Lets real time pass with no frame, as in the background between two pauses: Time.realtimeSinceStartup moves on.</summary>
+        public static void PassRealTime(float _seconds)
+        {
+            away += _seconds;
+        }
+
         /// <summary>Sends OnApplicationPause(paused) to every live script on an active object.</summary>
         public static void Pause(bool _paused)
         {
@@ -157,6 +164,8 @@ namespace StandIn
             LogLines.Clear();
             OpenedUrls.Clear();
             time = 0f;
+            away = 0f;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
             frame = 0;
             FrameTime = 1f / 30f;
             QuitRequested = false;

@@ -96,7 +96,7 @@ namespace StandIn
 
         private static object CopyValue(object _v, Dictionary<Object, Object> _map)
         {
-            if (_v == null || _v is string || _v.GetType().IsValueType)
+            if (_v == null || _v is string || (_v.GetType().IsValueType && (_v.GetType().IsEnum || !IsSerializable(_v.GetType()))))
             {
                 return _v;
             }
@@ -208,7 +208,7 @@ namespace StandIn
         /// <summary>
         /// Null serialized fields get what the serializer would give or a blank placeholder: "" for strings, empty lists and
         /// arrays, new [Serializable] values, and blank engine objects (a child GameObject under the anchor for GameObject
-        /// and Component types; none for abstract types).
+        /// and Component types; none for abstract types and config assets, which stay null as an unset reference does).
         /// </summary>
         internal static void Fill(object _target, GameObject _anchor, int _depth)
         {
@@ -264,7 +264,7 @@ namespace StandIn
         private static Object Blank(Type _type, string _name, GameObject _anchor, int _depth)
         {
             if (_type.IsAbstract || _type.IsInterface || _type == typeof(Object) || _type == typeof(Component)
-                || _type == typeof(Behaviour) || _type == typeof(MonoBehaviour) || _type == typeof(ScriptableObject))
+                || _type == typeof(Behaviour) || _type == typeof(MonoBehaviour) || typeof(ScriptableObject).IsAssignableFrom(_type))
             {
                 return null;
             }
@@ -304,11 +304,6 @@ namespace StandIn
             if (blank is UnityEngine.Audio.AudioMixer mixer)
             {
                 mixer.groups.AddRange(new[] { "Master", "Music", "SFX" });
-            }
-            if (blank is ScriptableObject)
-            {
-                blank.filled = true;
-                Fill(blank, null, _depth + 1);
             }
             return blank;
         }

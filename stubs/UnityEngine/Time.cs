@@ -10,7 +10,7 @@ namespace UnityEngine
 
         public static float deltaTime { get { return Engine.FrameTime; } }
 
-        /// <summary>Advances with the simulated frames too, so runs are deterministic.</summary>
-        public static float realtimeSinceStartup { get { return Engine.time; } }
+        /// <summary>Advances with the simulated frames too, so runs are deterministic, and by Engine.PassRealTime.</summary>
+        public static float realtimeSinceStartup { get { return Engine.time + Engine.away; } }
     }
 }

@@ -26,7 +26,7 @@ namespace Game.Tests
             ForgetSingletons();
         }
 
-        /// <summary>What a restart does to the game's lazy singletons: they are made again on next use.</summary>
+        /// <summary>What a restart does to the game's lazy singletons (made again on next use) and static flags (cleared).</summary>
         internal static void ForgetSingletons()
         {
             foreach (Type type in typeof(Lifecycle).Assembly.GetTypes())
@@ -36,6 +36,10 @@ namespace Game.Tests
                     if (field.FieldType == type && !type.IsValueType && !field.IsInitOnly && !type.IsGenericTypeDefinition)
                     {
                         field.SetValue(null, null);
+                    }
+                    else if (field.FieldType.IsPrimitive && !field.IsInitOnly && !field.IsLiteral && !type.IsGenericTypeDefinition)
+                    {
+                        field.SetValue(null, Activator.CreateInstance(field.FieldType));
                     }
                 }
             }

@@ -1,4 +1,6 @@
+using System.Linq;
 using aldetor;
+using aldetor.config;
 using aldetor.ui;
 using StandIn;
 using UnityEngine;
@@ -11,10 +13,97 @@ namespace Game.Tests
     {
         static T Open<T>(UnityEngine.UI.Button _button) where T : Object
         {
-            Assert.True(Engine.Click(_button));
+            Assert.True(_button == null || Engine.Click(_button));
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<T>() != null, 5f));
             Engine.Step(10);
             return Object.FindObjectOfType<T>();
+        }
+
+        static void Confirm(UnityEngine.UI.Button _buy)
+        {
+            Engine.Click(_buy);
+            Engine.Click(Open<ConfirmCrystalPurchaseUI>(null).BuyButton);
+            Engine.Step(5);
+        }
+
+        [Fact]
+        public void BoosterShopSellsItemsGiftAndOpensNotEnoughCrystals()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            WalletManager wallet = WalletManager.Instance;
+            wallet.AddDiamonds(35 - wallet.Diamonds);
+            int medKits = wallet.MedKits, storms = wallet.MissileStorm;
+            double credits = wallet.Credits;
+            BoosterShopScreen shop = Open<BoosterShopScreen>(Object.FindObjectOfType<TopHud>().BoosterShopButton.Button);
+            BoosterShopEntryUI[] entries = shop.GetComponentsInChildren<BoosterShopEntryUI>();
+            BoosterShopEntryUI Entry(ShopItemConfig.ShopItemType _type) => entries.First(e => e.ShopItem.ItemType == _type);
+            Confirm(Entry(ShopItemConfig.ShopItemType.MedKit).Button);
+            Confirm(Entry(ShopItemConfig.ShopItemType.MissileStorm).Button);
+            Confirm(Entry(ShopItemConfig.ShopItemType.IdleCreditHour).Button);
+            Assert.Equal(medKits + 1, wallet.MedKits);
+            Assert.Equal(storms + 1, wallet.MissileStorm);
+            Assert.True(wallet.Credits > credits);
+            Assert.Equal(0, wallet.Diamonds);
+
+            Engine.Click(shop.GetComponentInChildren<FreeGiftShopItemUI>().BuyButton.Button);
+            Assert.True(GameRun.StepUntil(() => wallet.Diamonds == 5, 2f));
+            Engine.Click(Entry(ShopItemConfig.ShopItemType.MedKit).Button);
+            Assert.NotNull(Open<NotEnoughCrystalsOverlay>(null));
+            Assert.Equal(5, wallet.Diamonds);
+        }
+
+        [Fact]
+        public void PremiumShopListsPricesAndPurchaseFailsUnpaid()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            WalletManager.Instance.UseDiamonds(WalletManager.Instance.Diamonds);
+            BoosterShopScreen booster = Open<BoosterShopScreen>(Object.FindObjectOfType<TopHud>().BoosterShopButton.Button);
+            Engine.Click(booster.GetComponentInChildren<BoosterShopEntryUI>().Button);
+            PremiumShopScreen shop = Open<PremiumShopScreen>(Open<NotEnoughCrystalsOverlay>(null).Button);
+            Assert.Equal(3, shop.entries.Count);
+            Assert.All(shop.entries, e => Assert.Equal("0.99 USD", e.PriceLabel.text));
+
+            Assert.True(Engine.Click(shop.entries[0].PurchaseButton));
+            Open<PurchaseFailedScreen>(null);
+            Assert.Equal(Lifecycle.LifecycleState.Level, GameRun.State());
+            Engine.CompleteNextPurchaseForTest();
+            Assert.True(Engine.Click(shop.entries[0].PurchaseButton));
+            Engine.Step(10);
+            Assert.Equal(0, WalletManager.Instance.Diamonds);
+        }
+
+        [Fact]
+        public void DarkMatterShopSellsBoostsAndDailyOffer()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            WalletManager wallet = WalletManager.Instance;
+            wallet.AddDarkMatter(10 - wallet.DarkMatter);
+            wallet.AddDiamonds(10 - wallet.Diamonds);
+            DarkMatterShopScreen shop = Open<DarkMatterShopScreen>(Object.FindObjectOfType<TopHud>().ShopButton.Button);
+            DarkMatterShopEntryUI[] slots = shop.DarkMatterShop.Slots.Select(t => t.GetComponentInChildren<DarkMatterShopEntryUI>()).ToArray();
+            Assert.Equal(6, slots.Count(e => e != null));
+            Assert.DoesNotContain(BoostManager.Instance.GetShopList(), e => e.Type == BoostType.DarkMatterDropInc);
+            PermanentBoostShopEntry bought = BoostManager.Instance.GetShopList()[0];
+            Assert.Equal(BoostType.MachineGunDamageInc, bought.Type);
+            Assert.True(Engine.Click(slots[0].Button));
+            Assert.Equal(0, wallet.DarkMatter);
+            Assert.Equal(1.1, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
+            Assert.True(GameRun.StepUntil(() => shop.DarkMatterShop.Slots[0].GetComponentInChildren<DarkMatterShopEntryUI>() != slots[0], 2f));
+            Assert.NotSame(bought, BoostManager.Instance.GetShopList()[0]);
+
+            DarkMatterOfferUI offer = shop.GetComponentInChildren<DarkMatterOfferUI>();
+            Engine.Click(offer.BuyButton);
+            Engine.Click(Open<ConfirmCrystalPurchaseUI>(null).BuyButton);
+            Assert.True(wallet.DarkMatter > 0);
+            Assert.Equal(0, wallet.Diamonds);
+            wallet.AddDiamonds(10);
+            Engine.Step(5);
+            Engine.Click(offer.BuyButton);
+            Assert.NotNull(Open<NoMorePurchasesOverlay>(null));
+            Assert.Equal(10, wallet.Diamonds);
         }
 
         [Fact]

@@ -1,0 +1,125 @@
+using System.Linq;
+using aldetor;
+using aldetor.config;
+using aldetor.objectives;
+using aldetor.ui;
+using aldetor.util;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("GameState")]
+    public class LevelExtrasTests
+    {
+        [Fact]
+        public void ChestTapOpensPopupAndAdTriplesReward()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<Chest>() != null, 60f));
+            Engine.Step(5);
+            Camera camera = Object.FindObjectOfType<Camera>();
+            Vector3 point = camera.WorldToScreenPoint(Object.FindObjectOfType<Chest>().transform.position);
+            Engine.Touches.Add(new Touch { position = new Vector2(point.x, point.y), phase = TouchPhase.Began });
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<InstantBoostPopupScreen>() != null, 2f));
+            InstantBoostPopupScreen popup = Object.FindObjectOfType<InstantBoostPopupScreen>();
+            Engine.Step(5);
+            InstantBoostConfig boost = Resources.LoadAll<InstantBoostConfig>("Config").First(c => c.Title.LocalizedText == popup.Title.text);
+            Assert.True(Engine.Click(popup.DoubleButton));
+            Engine.Step(30);
+            double credits = WalletManager.Instance.Credits, diamonds = WalletManager.Instance.Diamonds;
+            Assert.True(Engine.Click(popup.ActivateButton));
+            double paid = boost.Type == InstantBoostType.Credits ? WalletManager.Instance.Credits - credits : WalletManager.Instance.Diamonds - diamonds;
+            Assert.Equal(3 * (boost.Type == InstantBoostType.Credits ? GameUtil.CalculateIdleCredits(boost.Amount) : boost.Amount), paid, 3);
+        }
+
+        [Fact]
+        public void HyperDriveSpendsChargeDoublesAndCreditsKills()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            WalletManager.Instance.AddMissileStorm(1);
+            Engine.Step();
+            HyperDriveContext drive = Object.FindObjectOfType<HyperDriveContext>();
+            double damage = BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage);
+            double credits = WalletManager.Instance.Credits;
+            int killed = GameProgressManager.Instance.KilledEnemiesInSector, sector = GameProgressManager.Instance.CurrentSector;
+            Assert.True(Engine.Click(Object.FindObjectOfType<HyperDriveButton>().GetComponent<TutorialAwareButton>().Button));
+            Assert.Equal(0, WalletManager.Instance.MissileStorm);
+            Assert.True(drive.Active);
+            Assert.Equal(2 * damage, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
+            Engine.RunFor(1f);
+            int kills = GameProgressManager.Instance.KilledEnemiesInSector - killed;
+            System.Console.WriteLine("dbg: cut " + TimeManager.CutsceneActive + " boss " + GameProgressManager.Instance.IsBossFightInProgress + " left " + drive.SecondsLeft + " tf " + TimeManager.Instance.TimeFactor + " dt " + TimeManager.DeltaTime);
+            System.Console.WriteLine("hyperdrive: kills " + kills + " credits " + (WalletManager.Instance.Credits - credits) + " dps " + ShipManager.Instance.CurrentDPS + " sector " + GameProgressManager.Instance.CurrentSector);
+            Assert.True(kills > 0);
+            Assert.Equal(kills * aldetor.balancing.SectorBalancing.Instance.GetEnemyCredits(sector) * 2, WalletManager.Instance.Credits - credits, 3);
+            GameRun.StepUntil(() => !drive.Active, 12f); System.Console.WriteLine("hd: " + drive.SecondsLeft + " cut " + TimeManager.CutsceneActive + " sector " + GameProgressManager.Instance.CurrentSector + string.Join("\n", Engine.LogLines.Where(l => l.Contains("[E]") || l.Contains("[W]"))));
+            Assert.False(drive.Active);
+            Assert.Equal(damage, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
+            System.Console.WriteLine("hyperdrive end: sector " + GameProgressManager.Instance.CurrentSector + " killed " + GameProgressManager.Instance.KilledEnemiesInSector);
+        }
+
+        [Fact]
+        public void ActivatedObjectivesCountKillsSectorsAndUpgrades()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            Assert.True(GameRun.StepUntil(() => ObjectivesManager.Instance.IsActive, 5f));
+            ObjectiveState[] states = ObjectivesManager.Instance.activeObjectives.ToArray();
+            Assert.Equal(3, states.Select(o => o.Type).Distinct().Count());
+            double[] before = states.Select(o => o.CurrentValue).ToArray();
+            WalletManager.Instance.AddMissileStorm(1);
+            Engine.Step();
+            Assert.True(Engine.Click(Object.FindObjectOfType<HyperDriveButton>().GetComponent<TutorialAwareButton>().Button));
+            Assert.True(GameRun.StepUntil(() => GameProgressManager.Instance.CurrentSector == 2, 15f));
+            Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button));
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<UpgradePropertyEntryUI>() != null, 5f));
+            Engine.Step(10);
+            WalletManager.Instance.AddCredits(1e6);
+            Engine.Step();
+            foreach (UpgradePropertyEntryUI entry in Object.FindObjectOfType<UpgradeMenuScreen>().Content.GetComponentsInChildren<UpgradePropertyEntryUI>())
+            {
+                Assert.True(Engine.Click(entry.UpgradeButton));
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                System.Console.WriteLine("objective " + states[i].Type + " " + before[i] + " -> " + states[i].CurrentValue + " / " + states[i].NeededValue);
+                Assert.True(states[i].CurrentValue > before[i]);
+            }
+        }
+
+        [Fact]
+        public void AbilityAssignedInMenuIsUsedAndCoolsDown()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            GameRun.StepUntil(() => GameProgressManager.Instance.HighestSector == 2 && !TimeManager.CutsceneActive, 120f); System.Console.WriteLine("ability: killed " + GameProgressManager.Instance.KilledEnemiesInSector + " enemies " + EnemyManager.Instance.GetAll().Count + " credits " + WalletManager.Instance.Credits + string.Join("\n", Engine.LogLines.Where(l => l.Contains("[E]")).Take(3)));
+            System.Console.WriteLine("ability: sector 2 at " + Time.time);
+            Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().AbilityMenuButton.Button));
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<AbilityMenuScreen>() != null, 5f));
+            AbilityMenuScreen menu = Object.FindObjectOfType<AbilityMenuScreen>();
+            Engine.Step(5);
+            AbilityButton entry = menu.Content.GetComponentsInChildren<AbilityButton>().Single();
+            Assert.True(Engine.Click(entry.Button.Button));
+            Assert.Equal("ability_bomb", ShipManager.Instance.AssignedAbilities[0]);
+            Assert.True(Engine.Click(menu.CloseButton));
+            Engine.Step(5);
+            AbilityButton button = Object.FindObjectOfType<AbilityUI>().Buttons[0];
+            Assert.Equal(entry.Ability, button.Ability);
+            Assert.True(GameRun.StepUntil(() => EnemyManager.Instance.GetAll().Count > 0, 10f));
+            Destructible[] enemies = EnemyManager.Instance.GetAll().Select(e => e.Destructible).ToArray();
+            float[] health = enemies.Select(d => d.HealthPercentage).ToArray();
+            Assert.True(Engine.Click(button.Button.Button));
+            Assert.Equal(AbilityState.Active, AbilityManager.Instance.GetState(button.Ability));
+            Engine.Step();
+            Assert.All(Enumerable.Range(0, enemies.Length), i => Assert.True(enemies[i].HealthPercentage < health[i]));
+            Assert.True(GameRun.StepUntil(() => AbilityManager.Instance.GetState(button.Ability) == AbilityState.Cooldown, 3f));
+            Assert.False(Engine.Click(button.Button.Button));
+            Assert.True(GameRun.StepUntil(() => AbilityManager.Instance.GetState(button.Ability) == AbilityState.Available, 11f));
+            System.Console.WriteLine("ability: done at " + Time.time + " enemies " + enemies.Length);
+        }
+    }
+}
