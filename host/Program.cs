@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using StandIn;
 using UnityEngine.SceneManagement;
 
@@ -9,7 +11,7 @@ namespace Host
     /// Application.Quit, or for as many frames as `--frames N` says; then, like a phone's system
     /// sending the game to the background, it pauses the game, which saves. With `--away S` it is
     /// first left in the background for S seconds and resumed, and runs N frames more. The game logs
-    /// to the console.
+    /// to the console. Unless GAME_HOST_MAP names the server, the game server stand-in runs in this process.
     /// </summary>
     public static class Program
     {
@@ -18,6 +20,7 @@ namespace Host
             int frames = -1;
             int frame = 0;
             float away = 0f;
+            string serverData = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--frames" && i + 1 < args.Length)
@@ -28,8 +31,16 @@ namespace Host
                 {
                     away = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
                 }
+                else if (args[i] == "--data" && i + 1 < args.Length)
+                {
+                    serverData = args[++i];
+                }
             }
 
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_HOST_MAP")))
+            {
+                StartServer(serverData);
+            }
             Scenes.RegisterAll();
             Engine.LoadScene(Scenes.First);
             for (; frame != frames && !Engine.QuitRequested; frame++)
@@ -52,6 +63,21 @@ namespace Host
             }
             Console.WriteLine("host: stopped after " + frame + " frames in scene " + SceneManager.GetActiveScene().name);
             return 0;
+        }
+
+        /// <summary>
+        /// The game server stand-in, in this process on a free port, with its data file (--data), and the game's
+        /// backend and asset hosts mapped onto it.
+        /// </summary>
+        static void StartServer(string _dataFile)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            new MicroFireServer.Server(port, _dataFile).Start();
+            Environment.SetEnvironmentVariable("GAME_HOST_MAP", "backend-api.example=127.0.0.1:" + port + ",assets.example=127.0.0.1:" + port);
+            Console.WriteLine("host: game server stand-in on 127.0.0.1:" + port);
         }
     }
 }

@@ -99,6 +99,7 @@ namespace aldetor
                 // The sum of every skipped sector's enemy credits, boosted, is scaled down to a
                 // quarter. For example, 4000 summed credits leaves a budget of 1000 to spend on
                 // machine gun levels.
+                WalletManager.Instance.AddCredits(newCredits);
                 newCredits *= 0.25; // 25% of all credits gained go into upgrading
                 
                 // Upgrade machine gun with leftover credits

@@ -1,6 +1,7 @@
 // Stand-in for the game's backend server (MicroFire): accounts and sessions, savegame store, tracker,
 // dev messages and broadcasts; in memory, on 127.0.0.1. Usage: MicroFireServer --port N [--data file.json]
-// The data file may hold {"devmsgs":[...], "broadcasts":[...], "users":[{userId, password, files:[...], meta:[...]}]}.
+// The data file may hold {"devmsgs":[...], "broadcasts":[...], "bundles":{name:{asset:prefab}}, "users":[{userId, password,
+// files:[...], meta:[...]}]}; it also serves the asset host (bundles) when that host is mapped onto it.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -32,6 +33,8 @@ namespace MicroFireServer
         public readonly Dictionary<string, string> Sessions = new Dictionary<string, string>();
         private readonly JsonArray devMsgs = new JsonArray();
         private readonly JsonArray broadcasts = new JsonArray();
+        /// <summary>Asset bundles by name: each maps its asset names to prefab descriptions.</summary>
+        private JsonObject bundles = new JsonObject();
         private readonly HttpListener listener = new HttpListener();
         /// <summary>The body of the POST being answered (requests are answered one at a time).</summary>
         private string rawBody;
@@ -52,6 +55,7 @@ namespace MicroFireServer
             {
                 broadcasts.Add(m.DeepClone());
             }
+            bundles = data["bundles"]?.DeepClone().AsObject() ?? bundles;
             foreach (JsonNode u in data["users"]?.AsArray() ?? new JsonArray())
             {
                 User user = new User { Password = (string)u["password"] };
@@ -155,6 +159,14 @@ namespace MicroFireServer
         private JsonNode answer(string _method, string _path, NameValueCollection _p, ref int _status)
         {
             string action = _p["action"];
+            if (_path.StartsWith("/game-assets/"))
+            {
+                // The asset host's {platform}/{name}_{hash}: the bundle of that name, whatever the hash.
+                string file = _path.Substring(_path.LastIndexOf('/') + 1);
+                JsonNode bundle = bundles[file.Substring(0, Math.Max(0, file.LastIndexOf('_')))];
+                _status = bundle == null ? 404 : 200;
+                return bundle?.DeepClone();
+            }
             // No real Facebook sign-in here: a Facebook token never identifies a user.
             User user = _p["fbToken"] != null && _path != "/v2/facebook" ? null : sessionUser(_p);
             bool needsUser = !(_path == "/v2/auth" || _path == "/v2/broadcast" || action == "disconnect");

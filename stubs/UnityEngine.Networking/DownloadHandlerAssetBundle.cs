@@ -4,11 +4,13 @@ namespace UnityEngine.Networking
     /// <summary>Makes an AssetBundle of a 2xx answer; no cache and no CRC check.</summary>
     public class DownloadHandlerAssetBundle : DownloadHandler
     {
+        private readonly string url;
         private long status;
         private AssetBundle bundle;
 
         public DownloadHandlerAssetBundle(string _url, Hash128 _hash, uint _crc)
         {
+            url = _url;
         }
 
         /// <summary>The bundle, or null while no successful answer is in.</summary>
@@ -18,7 +20,7 @@ namespace UnityEngine.Networking
             {
                 if ((object)bundle == null && status >= 200 && status < 300)
                 {
-                    bundle = new AssetBundle();
+                    bundle = new AssetBundle(url, data);
                 }
                 return bundle;
             }

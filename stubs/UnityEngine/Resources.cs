@@ -45,6 +45,12 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        /// <summary>A prefab-asset GameObject from a prefab description that isn't a file (an asset bundle's content); kept under the key.</summary>
+        internal static GameObject PrefabFromJson(string _key, JObject _json)
+        {
+            return loaded.TryGetValue(_key, out Object cached) ? cached as GameObject : LoadPrefab(_key, _json);
+        }
+
         internal static void Clear()
         {
             loaded.Clear();

@@ -13,6 +13,14 @@ namespace Game.Tests
     [Collection("GameState")]
     public class LevelExtrasTests
     {
+        /// <summary>A charge, as the booster shop sells it, spent on the HyperDrive button.</summary>
+        static bool ClickHyperDrive()
+        {
+            WalletManager.Instance.AddMissileStorm(1);
+            Engine.Step();
+            return Engine.Click(Object.FindObjectOfType<HyperDriveButton>().GetComponent<TutorialAwareButton>().Button);
+        }
+
         [Fact]
         public void ChestTapOpensPopupAndAdTriplesReward()
         {
@@ -40,26 +48,20 @@ namespace Game.Tests
         {
             GameRun.StartFresh();
             GameRun.Boot();
-            WalletManager.Instance.AddMissileStorm(1);
-            Engine.Step();
             HyperDriveContext drive = Object.FindObjectOfType<HyperDriveContext>();
             double damage = BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage);
+            Assert.True(ClickHyperDrive());
             double credits = WalletManager.Instance.Credits;
             int killed = GameProgressManager.Instance.KilledEnemiesInSector, sector = GameProgressManager.Instance.CurrentSector;
-            Assert.True(Engine.Click(Object.FindObjectOfType<HyperDriveButton>().GetComponent<TutorialAwareButton>().Button));
             Assert.Equal(0, WalletManager.Instance.MissileStorm);
             Assert.True(drive.Active);
             Assert.Equal(2 * damage, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
             Engine.RunFor(1f);
             int kills = GameProgressManager.Instance.KilledEnemiesInSector - killed;
-            System.Console.WriteLine("dbg: cut " + TimeManager.CutsceneActive + " boss " + GameProgressManager.Instance.IsBossFightInProgress + " left " + drive.SecondsLeft + " tf " + TimeManager.Instance.TimeFactor + " dt " + TimeManager.DeltaTime);
-            System.Console.WriteLine("hyperdrive: kills " + kills + " credits " + (WalletManager.Instance.Credits - credits) + " dps " + ShipManager.Instance.CurrentDPS + " sector " + GameProgressManager.Instance.CurrentSector);
             Assert.True(kills > 0);
             Assert.Equal(kills * aldetor.balancing.SectorBalancing.Instance.GetEnemyCredits(sector) * 2, WalletManager.Instance.Credits - credits, 3);
-            GameRun.StepUntil(() => !drive.Active, 12f); System.Console.WriteLine("hd: " + drive.SecondsLeft + " cut " + TimeManager.CutsceneActive + " sector " + GameProgressManager.Instance.CurrentSector + string.Join("\n", Engine.LogLines.Where(l => l.Contains("[E]") || l.Contains("[W]"))));
-            Assert.False(drive.Active);
+            Assert.True(GameRun.StepUntil(() => !drive.Active, 15f));
             Assert.Equal(damage, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
-            System.Console.WriteLine("hyperdrive end: sector " + GameProgressManager.Instance.CurrentSector + " killed " + GameProgressManager.Instance.KilledEnemiesInSector);
         }
 
         [Fact]
@@ -71,9 +73,7 @@ namespace Game.Tests
             ObjectiveState[] states = ObjectivesManager.Instance.activeObjectives.ToArray();
             Assert.Equal(3, states.Select(o => o.Type).Distinct().Count());
             double[] before = states.Select(o => o.CurrentValue).ToArray();
-            WalletManager.Instance.AddMissileStorm(1);
-            Engine.Step();
-            Assert.True(Engine.Click(Object.FindObjectOfType<HyperDriveButton>().GetComponent<TutorialAwareButton>().Button));
+            Assert.True(ClickHyperDrive());
             Assert.True(GameRun.StepUntil(() => GameProgressManager.Instance.CurrentSector == 2, 15f));
             Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button));
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<UpgradePropertyEntryUI>() != null, 5f));
@@ -84,11 +84,7 @@ namespace Game.Tests
             {
                 Assert.True(Engine.Click(entry.UpgradeButton));
             }
-            for (int i = 0; i < 3; i++)
-            {
-                System.Console.WriteLine("objective " + states[i].Type + " " + before[i] + " -> " + states[i].CurrentValue + " / " + states[i].NeededValue);
-                Assert.True(states[i].CurrentValue > before[i]);
-            }
+            Assert.All(Enumerable.Range(0, 3), i => Assert.True(states[i].CurrentValue > before[i]));
         }
 
         [Fact]
@@ -96,8 +92,8 @@ namespace Game.Tests
         {
             GameRun.StartFresh();
             GameRun.Boot();
-            GameRun.StepUntil(() => GameProgressManager.Instance.HighestSector == 2 && !TimeManager.CutsceneActive, 120f); System.Console.WriteLine("ability: killed " + GameProgressManager.Instance.KilledEnemiesInSector + " enemies " + EnemyManager.Instance.GetAll().Count + " credits " + WalletManager.Instance.Credits + string.Join("\n", Engine.LogLines.Where(l => l.Contains("[E]")).Take(3)));
-            System.Console.WriteLine("ability: sector 2 at " + Time.time);
+            Assert.True(ClickHyperDrive());
+            Assert.True(GameRun.StepUntil(() => GameProgressManager.Instance.HighestSector == 2 && !Object.FindObjectOfType<HyperDriveContext>().Active, 15f));
             Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().AbilityMenuButton.Button));
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<AbilityMenuScreen>() != null, 5f));
             AbilityMenuScreen menu = Object.FindObjectOfType<AbilityMenuScreen>();
@@ -118,8 +114,10 @@ namespace Game.Tests
             Assert.All(Enumerable.Range(0, enemies.Length), i => Assert.True(enemies[i].HealthPercentage < health[i]));
             Assert.True(GameRun.StepUntil(() => AbilityManager.Instance.GetState(button.Ability) == AbilityState.Cooldown, 3f));
             Assert.False(Engine.Click(button.Button.Button));
-            Assert.True(GameRun.StepUntil(() => AbilityManager.Instance.GetState(button.Ability) == AbilityState.Available, 11f));
-            System.Console.WriteLine("ability: done at " + Time.time + " enemies " + enemies.Length);
+            float cooldown = AbilityManager.Instance.GetRemainingCooldown(button.Ability);
+            Engine.RunFor(1f);
+            Assert.Equal(cooldown - 1f, AbilityManager.Instance.GetRemainingCooldown(button.Ability), 1);
+            Assert.Equal(AbilityManager.Instance.GetRemainingCooldown(button.Ability).ToString("0.0") + "s", button.Timer.text);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Game.Tests
     {
         static T Find<T>() where T : Object
         {
-            GameRun.StepUntil(() => Object.FindObjectOfType<T>() != null, 10f);
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<T>() != null, 10f), typeof(T).Name);
             Engine.Step();
             return Object.FindObjectOfType<T>();
         }
@@ -43,12 +43,14 @@ namespace Game.Tests
             Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
             Engine.Click(options.SupportButton);
             Assert.StartsWith("mailto:support@", Engine.OpenedUrls.Last());
+            double diamonds = WalletManager.Instance.Diamonds;
             Engine.Click(options.FacebookLikeButton);
-            Assert.True(GameRun.StepUntil(() => Engine.Click(Object.FindObjectOfType<PremiumRewardScreen>()?.ClickCatcher) && false
-                || Engine.OpenedUrls.Last().Contains("facebook"), 20f));
-            System.IO.File.WriteAllLines("/tmp/lc-options.txt", Engine.LogLines);
-            Assert.Equal(25, WalletManager.Instance.Diamonds);
-            System.IO.File.WriteAllLines("/tmp/lc-options.txt", Engine.LogLines);
+            Assert.True(GameRun.StepUntil(() =>
+            {
+                Engine.Click(Object.FindObjectOfType<PremiumRewardScreen>()?.ClickCatcher);
+                return Engine.OpenedUrls.Last().Contains("facebook");
+            }, 20f));
+            Assert.Equal(diamonds + 25, WalletManager.Instance.Diamonds);
 
             GameRun.Restart();
             GameRun.Boot();
@@ -75,13 +77,13 @@ namespace Game.Tests
             Assert.Equal(1f, TimeManager.Instance.TimeFactor);
 
             Engine.PressKey(KeyCode.Escape);
+            double credits = WalletManager.Instance.Credits;
             Engine.Click(Find<ExitGameScreen>().YesButton);
             Assert.True(Engine.QuitRequested);
-            System.IO.File.WriteAllLines("/tmp/lc-exit.txt", Engine.LogLines);
             Engine.Reset();
             GameRun.ForgetSingletons();
             GameRun.Boot();
-            Assert.Equal(77, WalletManager.Instance.Credits);
+            Assert.Equal(credits, WalletManager.Instance.Credits);
         }
 
         static string Scene()
@@ -105,10 +107,10 @@ namespace Game.Tests
             Assert.True(money > 0);
             Engine.Click(idle.ViewAdButton);
             Engine.Step(3);
+            double credits = WalletManager.Instance.Credits;
             Engine.Click(idle.TakeButton);
-            Assert.Equal(3 * money, WalletManager.Instance.Credits, 3);
+            Assert.Equal(credits + 3 * money, WalletManager.Instance.Credits, 3);
             Assert.True(GameRun.StepUntil(() => GameRun.State() == Lifecycle.LifecycleState.Level && Scene() == "main", 10f));
-            System.IO.File.WriteAllLines("/tmp/lc-idle.txt", Engine.LogLines);
         }
 
         [Fact]
@@ -132,7 +134,6 @@ namespace Game.Tests
             Assert.True(GameRun.StepUntil(() => Scene() == "clearScene", 2f));
             Assert.True(GameRun.StepUntil(() => Scene() == "idleReward", 2f));
             Assert.Equal(3600, GameContext.Instance.IdleSuspendtime.GetSecondsTillNow(), 0);
-            System.IO.File.WriteAllLines("/tmp/lc-suspend.txt", Engine.LogLines);
             Engine.Reset();
             GameRun.ForgetSingletons();
             Assert.True((System.DateTime.UtcNow - GameContext.Instance.IdleSuspendtime.GetTimestamp()).TotalMinutes < 1);
@@ -154,7 +155,6 @@ namespace Game.Tests
                 Assert.Equal(Lifecycle.LifecycleState.None, GameRun.State());
                 Engine.Click(changelog.OKButton);
                 Assert.True(GameRun.StepUntil(() => GameRun.State() == Lifecycle.LifecycleState.Level, 10f));
-                System.IO.File.WriteAllLines("/tmp/lc-changelog.txt", Engine.LogLines);
 
                 GameRun.Restart();
                 GameRun.Boot();
@@ -207,9 +207,7 @@ namespace Game.Tests
         {
             GameRun.StartFresh();
             GameRun.Boot();
-            TutorialPopup popup = Find<TutorialPopup>();
-            Assert.NotNull(popup);
-            Assert.True(Engine.Click(popup.ClickButton));
+            Assert.True(Engine.Click(Find<TutorialPopup>().ClickButton));
             Engine.Step(2);
             Assert.Null(Object.FindObjectOfType<TutorialPopup>());
             Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button);

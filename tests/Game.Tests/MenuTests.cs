@@ -1,9 +1,12 @@
+using System;
 using aldetor;
+using aldetor.balancing;
 using aldetor.config;
 using aldetor.ui;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -17,30 +20,18 @@ namespace Game.Tests
             return Object.FindObjectOfType<T>();
         }
 
-        [Fact]
-        public void HangarStoresChosenPartAndColour()
+        static bool InLevel()
         {
-            GameRun.StartFresh();
-            GameRun.Boot();
-            Assert.True(Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button));
-            Assert.True(Engine.Click(Find<OptionsScreen>().HangarButton));
-            HangarMenu hangar = Find<HangarMenu>();
-            Assert.Equal(Lifecycle.LifecycleState.Hangar, GameRun.State());
-
-            ShipPartEntryUI falcon = System.Array.Find(hangar.Content.GetComponentsInChildren<ShipPartEntryUI>(), e => e.Config.Id == "cockpit_falcon");
-            Assert.True(Engine.Click(falcon.Button.Button));
-            Assert.True(Engine.Click(hangar.TypeSelection.ColorButton.Button));
-            ShipColorEntryUI yellow = System.Array.Find(hangar.Content.GetComponentsInChildren<ShipColorEntryUI>(), e => e.Config.Style == ShipColorStyle.Yellow);
-            Assert.True(Engine.Click(yellow.Button.Button));
-            Assert.Equal("cockpit_default", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
-
-            Assert.True(Engine.Click(hangar.AcceptButton.Button));
-            Assert.True(GameRun.StepUntil(() => GameRun.State() == Lifecycle.LifecycleState.Level && ShipManager.Instance.PlayerShip != null, 10f));
-            Assert.Equal("cockpit_falcon", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
-            Assert.Equal(ShipColorStyle.Yellow, ShipManager.Instance.GetAssignedColorStyle());
-            Assert.Contains(ShipManager.Instance.PlayerShip.GetComponentsInChildren<Prefetchable>(), p => p.Id == "part_cockpit_falcon");
+            return GameRun.State() == Lifecycle.LifecycleState.Level && ShipManager.Instance.PlayerShip != null;
         }
-            [Fact]
+
+        static NotificationIconUI RaffleIcon()
+        {
+            NotificationIconUI[] icons = Object.FindObjectOfType<NotificationsPanelUI>().Content.GetComponentsInChildren<NotificationIconUI>();
+            return Array.Find(icons, i => i.Type == NotificationsPanelUI.NotificationType.DailyRaffleNotification);
+        }
+
+        [Fact]
         public void PremiumDimensionJumpPaysRewardAndStartsAtItsSector()
         {
             GameRun.StartFresh();
@@ -48,8 +39,8 @@ namespace Game.Tests
             GameProgressManager.Instance.PremiumSectorJump(20);
             WalletManager.Instance.AddCollectedDarkMatter(50, true);
             WalletManager.Instance.AddDiamonds(GlobalConfig.Instance.DDrive.PremiumCost);
-            double darkMatter = 50 * aldetor.balancing.SectorBalancing.Instance.GetGenericBalancing(aldetor.balancing.SectorBalancingType.DarkMatterMultiplicator, 20);
-            double storms = WalletManager.Instance.MissileStorm + aldetor.balancing.SectorBalancing.Instance.GetGenericBalancing(aldetor.balancing.SectorBalancingType.MissileStormCount, 20);
+            double darkMatter = 50 * SectorBalancing.Instance.GetGenericBalancing(SectorBalancingType.DarkMatterMultiplicator, 20);
+            double storms = WalletManager.Instance.MissileStorm + SectorBalancing.Instance.GetGenericBalancing(SectorBalancingType.MissileStormCount, 20);
 
             Assert.True(Engine.Click(Object.FindObjectOfType<TopHud>().ShopButton.Button));
             Assert.True(Engine.Click(Find<DarkMatterShopScreen>().DarkMatterShop.JumpButton.Button));
@@ -60,7 +51,7 @@ namespace Game.Tests
                 Engine.Step(5);
                 Assert.True(Engine.Click(reward.ClickCatcher));
             }
-            Assert.True(GameRun.StepUntil(() => GameRun.State() == Lifecycle.LifecycleState.Level && ShipManager.Instance.PlayerShip != null, 10f));
+            Assert.True(GameRun.StepUntil(InLevel, 10f));
             Assert.Equal(10, GameProgressManager.Instance.CurrentSector);
             Assert.Equal(20, GameProgressManager.Instance.HighestSector);
             Assert.Equal(1, GameProgressManager.Instance.Ascensions);
@@ -69,10 +60,55 @@ namespace Game.Tests
             Assert.Equal(0, WalletManager.Instance.Diamonds);
             Assert.True(WalletManager.Instance.Credits > 0);
         }
-            static NotificationIconUI RaffleIcon()
+
+        [Fact]
+        public void HangarStoresChosenPartAndColour()
         {
-            NotificationIconUI[] icons = Object.FindObjectOfType<NotificationsPanelUI>().Content.GetComponentsInChildren<NotificationIconUI>();
-            return System.Array.Find(icons, i => i.Type == NotificationsPanelUI.NotificationType.DailyRaffleNotification);
+            GameRun.StartFresh();
+            GameRun.Boot();
+            Assert.True(Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button));
+            Assert.True(Engine.Click(Find<OptionsScreen>().HangarButton));
+            HangarMenu hangar = Find<HangarMenu>();
+            Assert.Equal(Lifecycle.LifecycleState.Hangar, GameRun.State());
+
+            ShipPartEntryUI falcon = Array.Find(hangar.Content.GetComponentsInChildren<ShipPartEntryUI>(), e => e.Config.Id == "cockpit_falcon");
+            Assert.True(Engine.Click(falcon.Button.Button));
+            Assert.True(Engine.Click(hangar.TypeSelection.ColorButton.Button));
+            ShipColorEntryUI yellow = Array.Find(hangar.Content.GetComponentsInChildren<ShipColorEntryUI>(), e => e.Config.Style == ShipColorStyle.Yellow);
+            Assert.True(Engine.Click(yellow.Button.Button));
+            Assert.Equal("cockpit_default", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
+
+            Assert.True(Engine.Click(hangar.AcceptButton.Button));
+            Assert.True(GameRun.StepUntil(InLevel, 10f));
+            Assert.Equal("cockpit_falcon", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
+            Assert.Equal(ShipColorStyle.Yellow, ShipManager.Instance.GetAssignedColorStyle());
+            Assert.Contains(ShipManager.Instance.PlayerShip.GetComponentsInChildren<Prefetchable>(), p => p.Id == "part_cockpit_falcon");
+        }
+
+        [Fact]
+        public void PromotionActivatesShowsBannerAndExchangesItem()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            Assert.Empty(PromotionManager.Instance.ActivePromotions);
+            GameProgressManager.Instance.PremiumSectorJump(2);
+            GameRun.Restart();
+            GameRun.Boot();
+            PromotionManager.PromotionState promo = Assert.Single(PromotionManager.Instance.ActivePromotions);
+            Assert.Equal(86400, (promo.End - promo.Started).TotalSeconds, 0);
+
+            Assert.True(Engine.Click(Find<PromoNotification>().Button));
+            PremiumShopScreen shop = Find<PremiumShopScreen>();
+            Assert.NotNull(shop.Content.GetComponentInChildren<PromoBanner>());
+            PremiumShopEntryUI entry = shop.entries.Find(e => e.PremiumShopItem.Id == "crystals_550");
+            Assert.True(entry.DiscountGroup.activeSelf);
+            PremiumShopItemConfig bought = null;
+            entry.PurchaseClicked += _item => bought = _item;
+            Assert.True(Engine.Click(entry.PurchaseButton));
+            Assert.Equal("crystals_550_promo", bought.Id);
+
+            promo.End = DateTime.UtcNow;
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<PromoBanner>() == null && Object.FindObjectOfType<PromoNotification>() == null, 5f));
         }
 
         [Fact]
@@ -85,7 +121,7 @@ namespace Game.Tests
             Engine.Step();
             Assert.True(Engine.Click(RaffleIcon().Button));
             DailyRaffleScreen screen = Find<DailyRaffleScreen>();
-            Assert.Equal(System.DateTime.DaysInMonth(System.DateTime.Now.Year, System.DateTime.Now.Month), screen.Content.GetComponentsInChildren<DailyRaffleEntryUI>().Length);
+            Assert.Equal(DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month), screen.Content.GetComponentsInChildren<DailyRaffleEntryUI>().Length);
 
             Assert.True(Engine.Click(screen.TakeButton));
             PremiumRewardScreen reward = Find<PremiumRewardScreen>();
@@ -97,32 +133,6 @@ namespace Game.Tests
             GameProgressManager.Instance.PremiumSectorJump(GlobalConfig.Instance.DailyRaffle.UnlockSector + 1);
             Engine.Step();
             Assert.Null(RaffleIcon());
-        }
-            [Fact]
-        public void PromotionActivatesShowsBannerAndExchangesItem()
-        {
-            GameRun.StartFresh();
-            GameRun.Boot();
-            Assert.Empty(PromotionManager.Instance.ActivePromotions);
-            GameProgressManager.Instance.PremiumSectorJump(2);
-            GameRun.Restart();
-            GameRun.Boot();
-            PromotionManager.PromotionState promo = Assert.Single(PromotionManager.Instance.ActivePromotions);
-            Assert.Equal(86400, (promo.End - promo.Started).TotalSeconds, 0);
-
-            PromoNotification notification = Find<PromoNotification>();
-            Assert.True(Engine.Click(notification.Button));
-            PremiumShopScreen shop = Find<PremiumShopScreen>();
-            Assert.NotNull(shop.Content.GetComponentInChildren<PromoBanner>());
-            PremiumShopEntryUI entry = shop.entries.Find(e => e.PremiumShopItem.Id == "crystals_550");
-            Assert.True(entry.DiscountGroup.activeSelf);
-            PremiumShopItemConfig bought = null;
-            entry.PurchaseClicked += _item => bought = _item;
-            Assert.True(Engine.Click(entry.PurchaseButton));
-            Assert.Equal("crystals_550_promo", bought.Id);
-
-            promo.End = System.DateTime.UtcNow;
-            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<PromoBanner>() == null && Object.FindObjectOfType<PromoNotification>() == null, 5f));
         }
     }
 }

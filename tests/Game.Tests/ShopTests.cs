@@ -65,6 +65,7 @@ namespace Game.Tests
             Assert.Equal(3, shop.entries.Count);
             Assert.All(shop.entries, e => Assert.Equal("0.99 USD", e.PriceLabel.text));
 
+            // Billing answers unpaid: PurchaseFailed; even a paid answer is refused by receipt validation.
             Assert.True(Engine.Click(shop.entries[0].PurchaseButton));
             Open<PurchaseFailedScreen>(null);
             Assert.Equal(Lifecycle.LifecycleState.Level, GameRun.State());
@@ -113,18 +114,18 @@ namespace Game.Tests
             GameRun.Boot();
             UpgradeMenuScreen screen = Open<UpgradeMenuScreen>(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button);
             UpgradePropertyEntryUI entry = screen.Content.GetComponentInChildren<UpgradePropertyEntryUI>();
-            ShipPropertyType type = (ShipPropertyType)typeof(UpgradePropertyEntryUI).GetField("type", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(entry);
+            ShipPropertyType type = ShipPropertyType.Missile;
             int level = ShipManager.Instance.GetLevel(type);
             Engine.Click(screen.Multiplicator.Button5.Button);
-            double cost = ShipManager.Instance.GetShipPropertyUpgradeCost(type, 5);
-            WalletManager.Instance.AddCredits(cost + 1 - WalletManager.Instance.Credits);
+            WalletManager.Instance.AddCredits(ShipManager.Instance.GetShipPropertyUpgradeCost(type, 5) + 1 - WalletManager.Instance.Credits);
             Engine.Step();
             Assert.True(Engine.Click(entry.UpgradeButton));
             Assert.Equal(level + 5, ShipManager.Instance.GetLevel(type));
             Assert.Equal(1, WalletManager.Instance.Credits, 3);
             Engine.Step();
             Assert.False(Engine.Click(entry.UpgradeButton));
-            ShipManager.Instance.UpgradeShipProperty(type, 5);
+            entry.UpgradeButton.onClick.Invoke();
+            Assert.Equal(1, WalletManager.Instance.Credits, 3);
             Assert.Equal(level + 5, ShipManager.Instance.GetLevel(type));
         }
     }
