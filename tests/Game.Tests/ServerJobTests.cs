@@ -148,7 +148,10 @@ namespace Game.Tests
             server = GameRun.StartServer(WriteData(data.Replace("'V'", "'9.0.0'")));
             GameRun.Boot();
             SyncFromNotification();
-            Screen<OutdatedClientScreen>();
+            OutdatedClientScreen outdated = Screen<OutdatedClientScreen>();
+            Engine.Step();
+            Assert.True(Engine.Click(outdated.UpdateButton));
+            Assert.StartsWith("market://", Engine.OpenedUrls.Last());
             Assert.Equal(Lifecycle.LifecycleState.Level, GameRun.State());
             Assert.Equal(2, GameProgressManager.Instance.HighestSector);
 
