@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using aldetor;
+using aldetor.statemachine;
 using StandIn;
 using UnityEngine.SceneManagement;
 
@@ -62,6 +64,9 @@ namespace Host
                 Engine.Pause(true);
             }
             Console.WriteLine("host: stopped after " + frame + " frames in scene " + SceneManager.GetActiveScene().name);
+            Console.WriteLine("host: level " + (UnityEngine.Object.FindObjectOfType<LevelContext>() ? "running" : "not running")
+                + ", player ship " + (UnityEngine.Object.FindObjectOfType<PlayerShip>() ? "present" : "absent")
+                + ", wave group " + (UnityEngine.Object.FindObjectOfType<CommandGroup>()?.name ?? "none"));
             return 0;
         }
 
