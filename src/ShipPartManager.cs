@@ -20,7 +20,7 @@ namespace aldetor
 
         private ShipPartManager()
         {
-            parts = Resources.LoadAll<ShipPartConfig>("Config").OrderBy(p => p.Order).ToList();
+            parts = Resources.LoadAll<ShipPartConfig>("Config").OrderBy(_part => _part.Order).ToList();
             colors = new List<ShipColorStyleConfig>(Resources.LoadAll<ShipColorStyleConfig>("Config"));
             descriptions = new List<ShipPartModifierDescriptionConfig>(Resources.LoadAll<ShipPartModifierDescriptionConfig>("Config"));
         }
@@ -51,7 +51,7 @@ namespace aldetor
 
         public List<ShipPartConfig> GetByType(ShipPartType _type)
         {
-            return parts.Where(p => p.Type == _type).ToList();
+            return parts.Where(_part => _part.Type == _type).ToList();
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace aldetor
         /// </summary>
         public string GetModifierDescription(ShipPartModifier _modifier, bool _unlocked)
         {
-            ShipPartModifierDescriptionConfig desc = descriptions.Find(d => d.Type == _modifier.Type);
+            ShipPartModifierDescriptionConfig desc = descriptions.Find(_description => _description.Type == _modifier.Type);
             if (desc == null)
             {
                 return string.Empty;

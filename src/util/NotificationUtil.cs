@@ -1,24 +1,15 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace aldetor.util
 {
 	/// <summary>
-	/// Local notifications. There is no device here: the scheduled notifications are kept in a
-	/// list and logged.
+	/// Local notifications. There is no device here: scheduled notifications are logged and their
+	/// ids kept.
 	/// </summary>
 	public static class NotificationUtil
 	{
-		private class Notification
-		{
-			public int Id;
-			public DateTime FireTime;
-			public string Title;
-			public string Message;
-		}
-
-		private static List<Notification> scheduled = new List<Notification>();
+		private static List<int> scheduled = new List<int>();
 
 		/// <summary>
 		/// Registered for notifications and not switched off in the options.
@@ -42,8 +33,8 @@ namespace aldetor.util
 		/// </summary>
 		public static void ScheduleNotification(int _delaySeconds, int _id, string _title, string _message)
 		{
-			scheduled.RemoveAll(n => n.Id == _id);
-			scheduled.Add(new Notification { Id = _id, FireTime = DateTime.UtcNow.AddSeconds(_delaySeconds), Title = _title, Message = _message });
+			scheduled.Remove(_id);
+			scheduled.Add(_id);
 			Debug.Log("Notifications: scheduled " + _id + " in " + _delaySeconds + " s: " + _title + " - " + _message);
 		}
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine.EventSystems
 {
     /// <summary>The scene's UI event hub; current is the one enabled last, null when none is enabled.</summary>
-    public class EventSystem : UIBehaviour
+    public class EventSystem : MonoBehaviour
     {
         public static EventSystem current { get; private set; }
 

@@ -7,7 +7,7 @@ namespace UnityEngine.Events
     /// <summary>Base of the events: keeps the listeners added at run time, in the order they were added.</summary>
     public abstract class UnityEventBase
     {
-        protected readonly List<Delegate> listeners = new List<Delegate>();
+        internal readonly List<Delegate> listeners = new List<Delegate>();
 
         public void RemoveAllListeners()
         {
@@ -40,7 +40,7 @@ namespace UnityEngine.Events
         }
 
         /// <summary>Calls the listeners present when the call starts.</summary>
-        public void Invoke(T0 _arg0)
+        internal void Invoke(T0 _arg0)
         {
             foreach (UnityAction<T0> call in listeners.ToArray())
             {

@@ -6,7 +6,7 @@ namespace UnityEngine.Networking
     /// <summary>Receives the body of a request's answer.</summary>
     public abstract class DownloadHandler
     {
-        public byte[] data { get; private set; } = new byte[0];
+        internal byte[] data { get; private set; } = new byte[0];
 
         public string text { get { return Encoding.UTF8.GetString(data); } }
 

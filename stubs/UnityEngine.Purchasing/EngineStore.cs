@@ -6,8 +6,8 @@ namespace StandIn
         internal static bool nextPurchasePaid;
 
         /// <summary>Price and currency of every product, read when the store initializes.</summary>
-        public static decimal StorePrice = 0.99m;
-        public static string StoreCurrency = "USD";
+        internal static decimal StorePrice = 0.99m;
+        internal static string StoreCurrency = "USD";
 
         /// <summary>For tests only: the next InitiatePurchase answers paid (ProcessPurchase with a receipt).</summary>
         public static void CompleteNextPurchaseForTest()

@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine.UI's Graphic, Image, RawImage and Text (headless: their state is kept, nothing is drawn).
 using System;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour
+    public abstract class Graphic : MonoBehaviour
     {
         [SerializeField] private Color tint = Color.white;
 

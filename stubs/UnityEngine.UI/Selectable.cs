@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine.UI's Selectable, Button, Toggle and Slider (headless: clicks come from StandIn.Engine.Click).
 using System;
-using UnityEngine.EventSystems;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    public class Selectable : MonoBehaviour
     {
         [SerializeField] private bool canInteract = true;
 

@@ -7,9 +7,9 @@ namespace UnityEngine
     /// <summary>A clip known by name and length (seconds); a blank clip lasts 0 s.</summary>
     public class AnimationClip : Object
     {
-        [SerializeField] private float m_Length;
+        [SerializeField] private float m_Length = 0f;
 
-        public float length { get { return m_Length; } set { m_Length = value; } }
+        internal float length { get { return m_Length; } }
     }
 
     public sealed class AnimationState
@@ -28,7 +28,7 @@ namespace UnityEngine
         [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
         private readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 
-        public Animation()
+        internal Animation()
         {
             Engine.Tickers.Add(this);
         }
@@ -137,7 +137,7 @@ namespace UnityEngine
         private bool playing;
         private bool wasActive;
 
-        public ParticleSystem()
+        internal ParticleSystem()
         {
             Engine.Tickers.Add(this);
         }

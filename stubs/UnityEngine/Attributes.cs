@@ -13,8 +13,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0;
-        public Type m_Type1;
+        internal Type m_Type0;
+        internal Type m_Type1;
 
         public RequireComponent(Type _requiredComponent)
         {
@@ -47,33 +47,22 @@ namespace UnityEngine
 
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string _header)
         {
-            header = _header;
         }
     }
 
     public class TooltipAttribute : PropertyAttribute
     {
-        public readonly string tooltip;
-
         public TooltipAttribute(string _tooltip)
         {
-            tooltip = _tooltip;
         }
     }
 
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float _min, float _max)
         {
-            min = _min;
-            max = _max;
         }
     }
 

@@ -34,11 +34,6 @@ namespace UnityEngine
         {
             return owner.GetComponentsInChildren<T>(false);
         }
-
-        public T[] GetComponentsInChildren<T>(bool _includeInactive)
-        {
-            return owner.GetComponentsInChildren<T>(_includeInactive);
-        }
     }
 
     /// <summary>A component that can be switched off; a MonoBehaviour gets OnEnable/OnDisable when that changes.</summary>

@@ -1,12 +1,8 @@
 // Stand-in for UnityEngine's coroutine handle and yield instructions (headless engine stand-in).
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
     /// <summary>A running coroutine; yielding it waits until it has finished.</summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal bool finished;
 
@@ -15,24 +11,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Waits the given seconds of game time.</summary>
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-
-        public WaitForSeconds(float _seconds)
-        {
-            seconds = _seconds;
-        }
-    }
-
     /// <summary>Resumes at the end of the frame, after LateUpdate.</summary>
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
     /// <summary>An engine job that ends later; yielding it waits until isDone.</summary>
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal bool done;
 

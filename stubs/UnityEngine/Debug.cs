@@ -21,7 +21,7 @@ namespace UnityEngine
             Write("[W] ", _message);
         }
 
-        public static void LogError(object _message)
+        internal static void LogError(object _message)
         {
             Write("[E] ", _message);
         }

@@ -53,7 +53,6 @@ namespace StandIn
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public readonly Coroutine handle = new Coroutine();
             public object wait;
-            public float until;
             public int steppedFrame;
         }
 
@@ -601,10 +600,6 @@ namespace StandIn
                     _r.stack.Push(nested);
                     continue;
                 }
-                if (current is WaitForSeconds w)
-                {
-                    _r.until = time + w.seconds;
-                }
                 _r.wait = current;
                 return;
             }
@@ -622,8 +617,6 @@ namespace StandIn
             }
             switch (_r.wait)
             {
-                case WaitForSeconds _:
-                    return time >= _r.until - 1e-5f;
                 case Coroutine c:
                     return c.finished;
                 case AsyncOperation op:

@@ -12,9 +12,6 @@ namespace UnityEngine
 
         public bool isTrigger { get { return trigger; } set { trigger = value; } }
 
-        /// <summary>The world box around the shape (centre, half extents).</summary>
-        internal abstract void Bounds(out Vector3 _centre, out Vector3 _half);
-
         internal abstract bool Overlaps(Collider _other);
 
         /// <summary>Distance along the ray to the shape, or -1 when missed.</summary>
@@ -30,8 +27,6 @@ namespace UnityEngine
     {
         [SerializeField] private float sphereRadius = 0.5f;
 
-        public float radius { get { return sphereRadius; } set { sphereRadius = value; } }
-
         internal float WorldRadius
         {
             get
@@ -41,30 +36,13 @@ namespace UnityEngine
             }
         }
 
-        internal override void Bounds(out Vector3 _centre, out Vector3 _half)
-        {
-            _centre = transform.position;
-            float r = WorldRadius;
-            _half = new Vector3(r, r, r);
-        }
-
         internal override bool Overlaps(Collider _other)
         {
             Vector3 c = transform.position;
             float r = WorldRadius;
-            if (_other is SphereCollider s)
-            {
-                float sum = r + s.WorldRadius;
-                return (s.transform.position - c).sqrMagnitude <= sum * sum;
-            }
-            _other.Bounds(out Vector3 oc, out Vector3 oh);
-            Vector3 d = new Vector3(Clamp(c.x, oc.x, oh.x), Clamp(c.y, oc.y, oh.y), Clamp(c.z, oc.z, oh.z)) - c;
-            return d.sqrMagnitude <= r * r;
-        }
-
-        private static float Clamp(float _v, float _c, float _h)
-        {
-            return Math.Clamp(_v, _c - _h, _c + _h);
+            SphereCollider s = (SphereCollider)_other;
+            float sum = r + s.WorldRadius;
+            return (s.transform.position - c).sqrMagnitude <= sum * sum;
         }
 
         internal override float Hit(Ray _ray)
@@ -81,62 +59,6 @@ namespace UnityEngine
             float root = (float)Math.Sqrt(disc);
             float t = -b - root >= 0f ? -b - root : -b + root;
             return t >= 0f ? t : -1f;
-        }
-    }
-
-    /// <summary>An axis-aligned box of size (scaled, not rotated) around the object's position.</summary>
-    public sealed class BoxCollider : Collider
-    {
-        [SerializeField] private Vector3 boxSize = Vector3.one;
-
-        public Vector3 size { get { return boxSize; } set { boxSize = value; } }
-
-        internal override void Bounds(out Vector3 _centre, out Vector3 _half)
-        {
-            _centre = transform.position;
-            Vector3 s = Abs(transform.lossyScale);
-            _half = new Vector3(boxSize.x * s.x / 2f, boxSize.y * s.y / 2f, boxSize.z * s.z / 2f);
-        }
-
-        internal override bool Overlaps(Collider _other)
-        {
-            if (_other is SphereCollider)
-            {
-                return _other.Overlaps(this);
-            }
-            Bounds(out Vector3 c, out Vector3 h);
-            _other.Bounds(out Vector3 oc, out Vector3 oh);
-            return Math.Abs(c.x - oc.x) <= h.x + oh.x && Math.Abs(c.y - oc.y) <= h.y + oh.y
-                && Math.Abs(c.z - oc.z) <= h.z + oh.z;
-        }
-
-        internal override float Hit(Ray _ray)
-        {
-            Bounds(out Vector3 c, out Vector3 h);
-            float near = 0f;
-            float far = float.MaxValue;
-            Vector3 ro = _ray.GetPoint(0f);
-            Vector3 rd = (_ray.GetPoint(1f) - ro).normalized;
-            float[] o = { ro.x, ro.y, ro.z };
-            float[] d = { rd.x, rd.y, rd.z };
-            float[] lo = { c.x - h.x, c.y - h.y, c.z - h.z };
-            float[] hi = { c.x + h.x, c.y + h.y, c.z + h.z };
-            for (int i = 0; i < 3; i++)
-            {
-                if (d[i] == 0f)
-                {
-                    if (o[i] < lo[i] || o[i] > hi[i])
-                    {
-                        return -1f;
-                    }
-                    continue;
-                }
-                float t1 = (lo[i] - o[i]) / d[i];
-                float t2 = (hi[i] - o[i]) / d[i];
-                near = Math.Max(near, Math.Min(t1, t2));
-                far = Math.Min(far, Math.Max(t1, t2));
-            }
-            return near <= far ? near : -1f;
         }
     }
 

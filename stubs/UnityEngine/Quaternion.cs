@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         const float Deg = 180f / MathF.PI, Rad = MathF.PI / 180f;
 
-        public float x, y, z, w;
+        internal float x, y, z, w;
 
         Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 

@@ -5,9 +5,9 @@ namespace UnityEngine
     {
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
 
-        public Vector3 origin { get; }
+        internal Vector3 origin { get; }
         /// <summary>Unit length.</summary>
-        public Vector3 direction { get; }
+        internal Vector3 direction { get; }
 
         public Vector3 GetPoint(float distance) => origin + direction * distance;
     }

@@ -165,6 +165,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
-        public Rect rect { get { return new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y); } }
+        public Rect rect { get { return new Rect(sizeDelta.x, sizeDelta.y); } }
     }
 }

@@ -166,15 +166,37 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A boss win at sector 12 (LevelContext's own win handler), the rating popup answered one way.</summary>
+        /// <summary>
+        /// Sector 12 with 15 upgrade levels bought; after its waves the boss comes, is run from, fought again from the
+        /// boss button and beaten by taps; the rating popup answered one way.
+        /// </summary>
         static void RateAfterBossWin(System.Func<RatingPopupScreen, UnityEngine.UI.Button> _answer, System.Func<IScreen, UnityEngine.UI.Button> _second)
         {
             GameRun.StartFresh();
             GameRun.Boot();
             GameProgressManager.Instance.PremiumSectorJump(12);
-            typeof(LevelContext).GetMethod("onBossGroupCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(LevelContext.Instance, new object[] { true });
+            WalletManager.Instance.AddCredits(ShipManager.Instance.GetShipPropertyUpgradeCost(15));
+            foreach (ShipPropertyType type in new[] { ShipPropertyType.MachineGun, ShipPropertyType.Missile, ShipPropertyType.Hull, ShipPropertyType.Abilities })
+            {
+                ShipManager.Instance.UpgradeShipProperty(type, 15);
+            }
+            GameProgressUI ui = Object.FindObjectOfType<GameProgressUI>();
+            Assert.True(GameRun.StepUntil(() => ui.ExitBossButton.gameObject.activeInHierarchy, 60f));
+            Assert.True(Engine.Click(ui.ExitBossButton));
+            Assert.True(GameRun.StepUntil(() => ui.FightBossButton.gameObject.activeInHierarchy, 20f));
+            Assert.True(Engine.Click(ui.FightBossButton));
             RatingPopupScreen popup = null;
-            Assert.True(GameRun.StepUntil(() => (popup = Object.FindObjectOfType<RatingPopupScreen>()) != null, 60f));
+            int frame = 0;
+            Assert.True(GameRun.StepUntil(() =>
+            {
+                Enemy boss = EnemyManager.Instance.GetByName("Boss(Clone)");
+                if (boss != null && ++frame % 2 == 0)
+                {
+                    Vector3 p = Object.FindObjectOfType<Camera>().WorldToScreenPoint(boss.Position);
+                    Engine.Touches.Add(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Began });
+                }
+                return (popup = Object.FindObjectOfType<RatingPopupScreen>()) != null;
+            }, 60f));
             Engine.RunFor(1.5f);
             Engine.Click(_answer(popup));
             if (_second != null)

@@ -18,7 +18,7 @@ namespace UnityEngine.Purchasing.Security
 
     public class IAPSecurityException : Exception
     {
-        public IAPSecurityException(string _message) : base(_message)
+        internal IAPSecurityException(string _message) : base(_message)
         {
         }
     }
