@@ -149,9 +149,7 @@ namespace aldetor.util
 		private static bool isOnScreen(Camera _camera, Vector3 _position, float _margin)
 		{
 			Vector3 p = _camera.WorldToScreenPoint(_position);
-			// The screen height is the screen y of the view's top edge.
-			float height = _camera.WorldToScreenPoint(_camera.ViewportPointToRay(new Vector3(0f, 1f, 0f)).GetPoint(1f)).y;
-			return p.z > 0f && p.x >= -_margin && p.x <= Screen.width + _margin && p.y >= -_margin && p.y <= height + _margin;
+			return p.z > 0f && p.x >= -_margin && p.x <= Screen.width + _margin && p.y >= -_margin && p.y <= Screen.height + _margin;
 		}
 
 		/// <summary>

@@ -5,7 +5,7 @@ namespace UnityEngine
     {
         public static int width { get { return 1280; } }
 
-        internal static int height { get { return 720; } }
+        public static int height { get { return 720; } }
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
