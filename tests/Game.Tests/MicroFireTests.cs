@@ -38,6 +38,8 @@ namespace Game.Tests
             Assert.True(MicroFireUserService.Instance.HasSessionId);
             string userId = MicroFireUserService.Instance.UserId;
             Assert.True(server.Users.ContainsKey(userId));
+            // GameContext keeps the credentials that the registration gave.
+            Assert.Equal(userId, aldetor.GameContext.Instance.MifroFireUser);
 
             GameRun.Restart();
             BootUntilSession();
