@@ -8,7 +8,7 @@ namespace Facebook.Unity
     /// <summary>The SDK's entry point, without a network or an account behind it.</summary>
     public static class FB
     {
-        public static bool IsInitialized { get; private set; }
+        public static bool IsInitialized { get; internal set; }
 
         /// <summary>No account can sign in here.</summary>
         public static bool IsLoggedIn { get { return false; } }

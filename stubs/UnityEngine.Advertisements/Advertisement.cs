@@ -9,7 +9,7 @@ namespace UnityEngine.Advertisements
     {
         public static bool isSupported { get { return true; } }
 
-        public static bool isInitialized { get; private set; }
+        public static bool isInitialized { get; internal set; }
 
         public static void Initialize(string _gameId, bool _testMode)
         {

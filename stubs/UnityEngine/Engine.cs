@@ -168,6 +168,10 @@ namespace StandIn
             frame = 0;
             FrameTime = 1f / 30f;
             QuitRequested = false;
+            // The services start anew too, as in a new run of the program.
+            UnityEngine.Advertisements.Advertisement.isInitialized = false;
+            Facebook.Unity.FB.IsInitialized = false;
+            nextPurchasePaid = false;
         }
 
         private static void Frame()
