@@ -68,7 +68,6 @@ namespace aldetor.microfire
 		private UnityWebRequest activeRequest;
 		private Action<int, string> activeCallback;
 		private bool exclusiveMode;
-		private bool hasServerTime;
 		private TimeSpan serverTimeOffset;
 		private Intervall intervall10 = new Intervall { Seconds = 10 };
 		private Intervall intervall60 = new Intervall { Seconds = 60 };
@@ -146,7 +145,7 @@ namespace aldetor.microfire
 		/// </summary>
 		public DateTime GetServerTime()
 		{
-			return hasServerTime ? DateTime.UtcNow + serverTimeOffset : DateTime.UtcNow;
+			return DateTime.UtcNow + serverTimeOffset;
 		}
 
 		public void AddIntervall10Callback(Action _callback)
@@ -234,7 +233,6 @@ namespace aldetor.microfire
 				if (date != null && DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out serverTime))
 				{
 					serverTimeOffset = serverTime - DateTime.UtcNow;
-					hasServerTime = true;
 				}
 			}
 			callback(status, text);

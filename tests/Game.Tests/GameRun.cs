@@ -88,6 +88,21 @@ namespace Game.Tests
             return _done();
         }
 
+        /// <summary>A finger put down on the screen where the world point is seen, for the next frame.</summary>
+        internal static void Tap(UnityEngine.Vector3 _world)
+        {
+            UnityEngine.Vector3 p = UnityEngine.Object.FindObjectOfType<UnityEngine.Camera>().WorldToScreenPoint(_world);
+            Engine.Touches.Add(new UnityEngine.Touch { position = new UnityEngine.Vector2(p.x, p.y), phase = UnityEngine.TouchPhase.Began });
+        }
+
+        /// <summary>Steps until an object of the type is live (an opened screen, say), lets it settle a frame, returns it.</summary>
+        internal static T Find<T>(float _gameSeconds = 10f, bool _realTime = false) where T : UnityEngine.Object
+        {
+            Xunit.Assert.True(StepUntil(() => UnityEngine.Object.FindObjectOfType<T>() != null, _gameSeconds, _realTime), typeof(T).Name);
+            Engine.Step();
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
         /// <summary>Starts the game server stand-in on a free port and maps the game's backend host onto it.</summary>
         internal static MicroFireServer.Server StartServer(string _dataFile = null)
         {

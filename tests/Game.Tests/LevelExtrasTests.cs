@@ -28,9 +28,7 @@ namespace Game.Tests
             GameRun.Boot();
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<Chest>() != null, 60f));
             Engine.Step(5);
-            Camera camera = Object.FindObjectOfType<Camera>();
-            Vector3 point = camera.WorldToScreenPoint(Object.FindObjectOfType<Chest>().transform.position);
-            Engine.Touches.Add(new Touch { position = new Vector2(point.x, point.y), phase = TouchPhase.Began });
+            GameRun.Tap(Object.FindObjectOfType<Chest>().transform.position);
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<InstantBoostPopupScreen>() != null, 2f));
             InstantBoostPopupScreen popup = Object.FindObjectOfType<InstantBoostPopupScreen>();
             Engine.Step(5);

@@ -34,13 +34,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A finger put down on the screen where the point is seen.</summary>
-        static void Tap(Vector3 _world)
-        {
-            Vector3 p = Object.FindObjectOfType<Camera>().WorldToScreenPoint(_world);
-            Engine.Touches.Add(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Began });
-        }
-
         static bool Click(Button _button)
         {
             Engine.Step();
@@ -96,7 +89,7 @@ namespace Game.Tests
                 Enemy boss = EnemyManager.Instance.GetByName("Boss(Clone)");
                 if (boss != null && ++frame % 2 == 0)
                 {
-                    Tap(boss.Position);
+                    GameRun.Tap(boss.Position);
                 }
                 return Progress.CurrentSector == 3;
             }, 60f));
@@ -117,7 +110,7 @@ namespace Game.Tests
                 Enemy enemy = EnemyManager.Instance.GetNearestEnemy(Vector3.zero);
                 if (enemy != null && ++frame % 10 == 0)
                 {
-                    Tap(enemy.Position);
+                    GameRun.Tap(enemy.Position);
                 }
                 return WalletManager.Instance.Credits > 0;
             }, 20f));
@@ -151,7 +144,7 @@ namespace Game.Tests
             FieldInfo clicks = typeof(SectorStatistics).GetField("sectorClicks", BindingFlags.Instance | BindingFlags.NonPublic);
             int before = (int)clicks.GetValue(SectorStatistics.Instance);
 
-            Tap(target.Position);
+            GameRun.Tap(target.Position);
             Engine.Step();
             Assert.Equal(before + 1, (int)clicks.GetValue(SectorStatistics.Instance));
             Assert.True(GameRun.StepUntil(() => target.Destructible.HealthPercentage < 1f, 3f));

@@ -13,13 +13,6 @@ namespace Game.Tests
     [Collection("GameState")]
     public class LifecycleTests
     {
-        static T Find<T>() where T : Object
-        {
-            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<T>() != null, 10f), typeof(T).Name);
-            Engine.Step();
-            return Object.FindObjectOfType<T>();
-        }
-
         static float Mixer(string _name)
         {
             object values = typeof(UnityEngine.Audio.AudioMixer).GetField("values", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -33,7 +26,7 @@ namespace Game.Tests
             GameRun.StartFresh();
             GameRun.Boot();
             Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button);
-            OptionsScreen options = Find<OptionsScreen>();
+            OptionsScreen options = GameRun.Find<OptionsScreen>();
             options.MusicSlider.value = 0.25f;
             options.SfxSlider.value = 0.5f;
             options.DisableDamageNumbersToggle.isOn = true;
@@ -69,7 +62,7 @@ namespace Game.Tests
             GameRun.Boot();
             WalletManager.Instance.AddCredits(77);
             Engine.PressKey(KeyCode.Escape);
-            ExitGameScreen exit = Find<ExitGameScreen>();
+            ExitGameScreen exit = GameRun.Find<ExitGameScreen>();
             Assert.Equal(0f, TimeManager.Instance.TimeFactor);
             Engine.Click(exit.NoButton);
             Engine.Step(2);
@@ -78,7 +71,7 @@ namespace Game.Tests
 
             Engine.PressKey(KeyCode.Escape);
             double credits = WalletManager.Instance.Credits;
-            Engine.Click(Find<ExitGameScreen>().YesButton);
+            Engine.Click(GameRun.Find<ExitGameScreen>().YesButton);
             Assert.True(Engine.QuitRequested);
             Engine.Reset();
             GameRun.ForgetSingletons();
@@ -100,7 +93,7 @@ namespace Game.Tests
             GameRun.Restart();
             Host.Scenes.RegisterAll();
             Engine.LoadScene(Host.Scenes.First);
-            IdleRewardScreen idle = Find<IdleRewardScreen>();
+            IdleRewardScreen idle = GameRun.Find<IdleRewardScreen>();
             Assert.Equal("idleReward", Scene());
             Assert.True(GameRun.StepUntil(() => idle.ViewAdButton.interactable, 5f));
             double money = (double)typeof(IdleRewardScreen).GetField("idleMoney", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(idle);
@@ -150,7 +143,7 @@ namespace Game.Tests
             {
                 Host.Scenes.RegisterAll();
                 Engine.LoadScene(Host.Scenes.First);
-                ChangelogScreen changelog = Find<ChangelogScreen>();
+                ChangelogScreen changelog = GameRun.Find<ChangelogScreen>();
                 Engine.RunFor(5f);
                 Assert.Equal(Lifecycle.LifecycleState.None, GameRun.State());
                 Engine.Click(changelog.OKButton);
@@ -192,8 +185,7 @@ namespace Game.Tests
                 Enemy boss = EnemyManager.Instance.GetByName("Boss(Clone)");
                 if (boss != null && ++frame % 2 == 0)
                 {
-                    Vector3 p = Object.FindObjectOfType<Camera>().WorldToScreenPoint(boss.Position);
-                    Engine.Touches.Add(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Began });
+                    GameRun.Tap(boss.Position);
                 }
                 return (popup = Object.FindObjectOfType<RatingPopupScreen>()) != null;
             }, 60f));
@@ -229,14 +221,14 @@ namespace Game.Tests
         {
             GameRun.StartFresh();
             GameRun.Boot();
-            Assert.True(Engine.Click(Find<TutorialPopup>().ClickButton));
+            Assert.True(Engine.Click(GameRun.Find<TutorialPopup>().ClickButton));
             Engine.Step(2);
             Assert.Null(Object.FindObjectOfType<TutorialPopup>());
             Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button);
             Engine.Step(10);
             Assert.Null(Object.FindObjectOfType<OptionsScreen>());
             Engine.Click(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button);
-            Assert.NotNull(Find<UpgradeMenuScreen>());
+            Assert.NotNull(GameRun.Find<UpgradeMenuScreen>());
             Assert.True(TutorialManager.Instance.IsButtonAllowed("BACK_BUTTON"));
             Assert.True(TutorialManager.Instance.ExistsTutorialKey("ENABLED_CRYSTAL_UI"));
 

@@ -13,13 +13,6 @@ namespace Game.Tests
     [Collection("GameState")]
     public class MenuTests
     {
-        static T Find<T>() where T : Object
-        {
-            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<T>() != null, 5f), typeof(T).Name);
-            Engine.Step();
-            return Object.FindObjectOfType<T>();
-        }
-
         static bool InLevel()
         {
             return GameRun.State() == Lifecycle.LifecycleState.Level && ShipManager.Instance.PlayerShip != null;
@@ -43,9 +36,9 @@ namespace Game.Tests
             double storms = WalletManager.Instance.MissileStorm + SectorBalancing.Instance.GetGenericBalancing(SectorBalancingType.MissileStormCount, 20);
 
             Assert.True(Engine.Click(Object.FindObjectOfType<TopHud>().ShopButton.Button));
-            Assert.True(Engine.Click(Find<DarkMatterShopScreen>().DarkMatterShop.JumpButton.Button));
-            Assert.True(Engine.Click(Find<ConfirmDimensionJumpUI>().PremiumJumpButton));
-            DimensionRewardScreen reward = Find<DimensionRewardScreen>();
+            Assert.True(Engine.Click(GameRun.Find<DarkMatterShopScreen>(5f).DarkMatterShop.JumpButton.Button));
+            Assert.True(Engine.Click(GameRun.Find<ConfirmDimensionJumpUI>(5f).PremiumJumpButton));
+            DimensionRewardScreen reward = GameRun.Find<DimensionRewardScreen>(5f);
             for (int i = 0; i < 3; i++)
             {
                 Engine.Step(5);
@@ -67,8 +60,8 @@ namespace Game.Tests
             GameRun.StartFresh();
             GameRun.Boot();
             Assert.True(Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button));
-            Assert.True(Engine.Click(Find<OptionsScreen>().HangarButton));
-            HangarMenu hangar = Find<HangarMenu>();
+            Assert.True(Engine.Click(GameRun.Find<OptionsScreen>(5f).HangarButton));
+            HangarMenu hangar = GameRun.Find<HangarMenu>(5f);
             Assert.Equal(Lifecycle.LifecycleState.Hangar, GameRun.State());
 
             ShipPartEntryUI falcon = Array.Find(hangar.Content.GetComponentsInChildren<ShipPartEntryUI>(), e => e.Config.Id == "cockpit_falcon");
@@ -97,8 +90,8 @@ namespace Game.Tests
             PromotionManager.PromotionState promo = Assert.Single(PromotionManager.Instance.ActivePromotions);
             Assert.Equal(86400, (promo.End - promo.Started).TotalSeconds, 0);
 
-            Assert.True(Engine.Click(Find<PromoNotification>().Button));
-            PremiumShopScreen shop = Find<PremiumShopScreen>();
+            Assert.True(Engine.Click(GameRun.Find<PromoNotification>(5f).Button));
+            PremiumShopScreen shop = GameRun.Find<PremiumShopScreen>(5f);
             Assert.NotNull(shop.Content.GetComponentInChildren<PromoBanner>());
             PremiumShopEntryUI entry = shop.entries.Find(e => e.PremiumShopItem.Id == "crystals_550");
             Assert.True(entry.DiscountGroup.activeSelf);
@@ -120,11 +113,11 @@ namespace Game.Tests
             GameProgressManager.Instance.PremiumSectorJump(GlobalConfig.Instance.DailyRaffle.UnlockSector);
             Engine.Step();
             Assert.True(Engine.Click(RaffleIcon().Button));
-            DailyRaffleScreen screen = Find<DailyRaffleScreen>();
+            DailyRaffleScreen screen = GameRun.Find<DailyRaffleScreen>(5f);
             Assert.Equal(DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month), screen.Content.GetComponentsInChildren<DailyRaffleEntryUI>().Length);
 
             Assert.True(Engine.Click(screen.TakeButton));
-            PremiumRewardScreen reward = Find<PremiumRewardScreen>();
+            PremiumRewardScreen reward = GameRun.Find<PremiumRewardScreen>(5f);
             Engine.Step(5);
             double credits = WalletManager.Instance.Credits;
             Assert.True(Engine.Click(reward.ClickCatcher));

@@ -55,12 +55,6 @@ namespace Game.Tests
             Assert.True(Engine.Click(Icon(_type).Button));
         }
 
-        static T Screen<T>() where T : UnityEngine.Object
-        {
-            Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<T>() != null, 5f));
-            return UnityEngine.Object.FindObjectOfType<T>();
-        }
-
         [Fact]
         public void TrackingSendsHashedBatchesOfTenAndDropsAckedFiles()
         {
@@ -103,10 +97,10 @@ namespace Game.Tests
             // A booster shop purchase saves at once and pushes past the 60 s throttle.
             WalletManager.Instance.AddDiamonds(10);
             Assert.True(Engine.Click(UnityEngine.Object.FindObjectOfType<TopHud>().BoosterShopButton.Button));
-            BoosterShopScreen shop = Screen<BoosterShopScreen>();
+            BoosterShopScreen shop = GameRun.Find<BoosterShopScreen>(5f, true);
             Engine.Step(10);
             Assert.True(Engine.Click(shop.GetComponentsInChildren<BoosterShopEntryUI>().First(e => e.ShopItem.ItemType == aldetor.config.ShopItemConfig.ShopItemType.MedKit).Button));
-            ConfirmCrystalPurchaseUI confirm = Screen<ConfirmCrystalPurchaseUI>();
+            ConfirmCrystalPurchaseUI confirm = GameRun.Find<ConfirmCrystalPurchaseUI>(5f, true);
             Engine.Step(10);
             Assert.True(Engine.Click(confirm.BuyButton));
             Engine.Step(10);
@@ -132,7 +126,7 @@ namespace Game.Tests
         void SyncFromNotification()
         {
             ClickIcon(NotificationsPanelUI.NotificationType.SyncNotification);
-            NewSavegameScreen screen = Screen<NewSavegameScreen>();
+            NewSavegameScreen screen = GameRun.Find<NewSavegameScreen>(5f, true);
             Engine.Step();
             Assert.True(Engine.Click(screen.UpdateButton));
         }
@@ -148,7 +142,7 @@ namespace Game.Tests
             server = GameRun.StartServer(WriteData(data.Replace("'V'", "'9.0.0'")));
             GameRun.Boot();
             SyncFromNotification();
-            OutdatedClientScreen outdated = Screen<OutdatedClientScreen>();
+            OutdatedClientScreen outdated = GameRun.Find<OutdatedClientScreen>(5f, true);
             Engine.Step();
             Assert.True(Engine.Click(outdated.UpdateButton));
             Assert.StartsWith("market://", Engine.OpenedUrls.Last());
@@ -190,7 +184,7 @@ namespace Game.Tests
         static void ShowBroadcast(string _id)
         {
             ClickIcon(NotificationsPanelUI.NotificationType.InfoNotification);
-            BroadcastMessageScreen screen = Screen<BroadcastMessageScreen>();
+            BroadcastMessageScreen screen = GameRun.Find<BroadcastMessageScreen>(5f, true);
             Assert.StartsWith(_id, screen.name);
             Engine.Step();
             Assert.True(Engine.Click(screen.ClickCatcher));
@@ -226,7 +220,7 @@ namespace Game.Tests
             // Past sector 7 the intro is offered once.
             GameProgressManager.Instance.PremiumSectorJump(8);
             ClickIcon(NotificationsPanelUI.NotificationType.FacebookNotification);
-            FacebookIntroScreen intro = Screen<FacebookIntroScreen>();
+            FacebookIntroScreen intro = GameRun.Find<FacebookIntroScreen>(5f, true);
             Engine.Step();
             Assert.True(Engine.Click(intro.LoginButton));
             Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<FacebookIntroScreen>() == null, 5f));
@@ -235,8 +229,8 @@ namespace Game.Tests
             Assert.Null(Icon(NotificationsPanelUI.NotificationType.FacebookNotification));
 
             Assert.True(Engine.Click(UnityEngine.Object.FindObjectOfType<TopHud>().SettingsButton.Button));
-            Assert.True(Engine.Click(Screen<OptionsScreen>().FacebookButton));
-            FacebookLoginScreen login = Screen<FacebookLoginScreen>();
+            Assert.True(Engine.Click(GameRun.Find<OptionsScreen>(5f, true).FacebookButton));
+            FacebookLoginScreen login = GameRun.Find<FacebookLoginScreen>(5f, true);
             Engine.Step(10);
             Assert.True(Engine.Click(login.Button));
             Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<FacebookLoginScreen>() == null, 5f));
@@ -252,7 +246,7 @@ namespace Game.Tests
             GameRun.Boot();
             double diamonds = WalletManager.Instance.Diamonds, darkMatter = WalletManager.Instance.DarkMatter;
             ClickIcon(NotificationsPanelUI.NotificationType.AdminMessageNotification);
-            DevMessageScreen screen = Screen<DevMessageScreen>();
+            DevMessageScreen screen = GameRun.Find<DevMessageScreen>(5f, true);
             Assert.Equal("Welcome back", screen.TextField.text);
             Assert.True(Engine.Click(screen.CloseButton));
             Assert.Equal(diamonds + 50, WalletManager.Instance.Diamonds);

@@ -14,9 +14,9 @@ namespace Game.Tests
         static T Open<T>(UnityEngine.UI.Button _button) where T : Object
         {
             Assert.True(_button == null || Engine.Click(_button));
-            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<T>() != null, 5f));
-            Engine.Step(10);
-            return Object.FindObjectOfType<T>();
+            T found = GameRun.Find<T>(5f);
+            Engine.Step(9);
+            return found;
         }
 
         static void Confirm(UnityEngine.UI.Button _buy)
