@@ -90,6 +90,7 @@ namespace aldetor.savegame
 			{
 				runDelayedJobs();
 				run(suspendCallbacks);
+				saveManagers();
 			}
 		}
 
@@ -126,6 +127,20 @@ namespace aldetor.savegame
 			}
 		}
 
+		/// <summary>
+		/// Asks every known manager that is still alive to save its data.
+		/// </summary>
+		private void saveManagers()
+		{
+			foreach (ISaveGameDataManager manager in new List<ISaveGameDataManager>(managers.Values))
+			{
+				if (!(manager is UnityEngine.Object && (UnityEngine.Object)manager == null))
+				{
+					manager.SaveData();
+				}
+			}
+		}
+
 		private static string hash(SaveGameDataV3 _data)
 		{
 			string json = JsonConvert.SerializeObject(_data, typeof(SaveGameDataV3), SaveGameUtil.JsonSettings);
@@ -143,7 +158,12 @@ namespace aldetor.savegame
 			{
 				try
 				{
-					files[_fileId] = JsonConvert.DeserializeObject<SaveGameV3Container>(File.ReadAllText(path), SaveGameUtil.JsonSettings);
+					SaveGameV3Container container = JsonConvert.DeserializeObject<SaveGameV3Container>(File.ReadAllText(path), SaveGameUtil.JsonSettings);
+					if (container == null)
+					{
+						throw new JsonException("the file is empty");
+					}
+					files[_fileId] = container;
 				}
 				catch (Exception e)
 				{
@@ -241,13 +261,14 @@ namespace aldetor.savegame
 		}
 
 		/// <summary>
-		/// Saves now what would otherwise wait: pending delayed jobs and the periodic save.
+		/// Saves now what would otherwise wait: pending delayed jobs, the periodic save and every manager's data.
 		/// </summary>
 		public void NotifyPrioritySave()
 		{
 			runDelayedJobs();
 			autoSaveTimer = 0f;
 			run(autoSaveCallbacks);
+			saveManagers();
 		}
 
 		public void OnExit()
@@ -255,6 +276,7 @@ namespace aldetor.savegame
 			runDelayedJobs();
 			run(suspendCallbacks);
 			run(autoSaveCallbacks);
+			saveManagers();
 		}
 
 		public void RefreshDataManagers()

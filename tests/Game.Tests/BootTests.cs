@@ -24,5 +24,17 @@ namespace Game.Tests
             Assert.Equal(Lifecycle.LifecycleState.Level, GameRun.State());
             Assert.Equal(1234, WalletManager.Instance.Credits);
         }
+
+        [Fact]
+        public void EmptySaveFileIsDroppedAndBootReachesLevelWithDefaults()
+        {
+            GameRun.StartFresh();
+            string folder = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "savegame");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "SettingsManager.json"), "");
+            GameRun.Boot();
+            Assert.Equal(Lifecycle.LifecycleState.Level, GameRun.State());
+            Assert.False(SettingsManager.DisableDamageNumbers);
+        }
     }
 }

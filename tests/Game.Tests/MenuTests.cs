@@ -67,15 +67,23 @@ namespace Game.Tests
             ShipPartEntryUI falcon = Array.Find(hangar.Content.GetComponentsInChildren<ShipPartEntryUI>(), e => e.Config.Id == "cockpit_falcon");
             Assert.True(Engine.Click(falcon.Button.Button));
             Assert.True(Engine.Click(hangar.TypeSelection.ColorButton.Button));
-            ShipColorEntryUI yellow = Array.Find(hangar.Content.GetComponentsInChildren<ShipColorEntryUI>(), e => e.Config.Style == ShipColorStyle.Yellow);
-            Assert.True(Engine.Click(yellow.Button.Button));
+            Engine.Step();
+            ShipColorEntryUI black = Array.Find(hangar.Content.GetComponentsInChildren<ShipColorEntryUI>(), e => e.Config.Style == ShipColorStyle.Black);
+            Assert.True(Engine.Click(black.Button.Button));
             Assert.Equal("cockpit_default", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
 
             Assert.True(Engine.Click(hangar.AcceptButton.Button));
             Assert.True(GameRun.StepUntil(InLevel, 10f));
             Assert.Equal("cockpit_falcon", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
-            Assert.Equal(ShipColorStyle.Yellow, ShipManager.Instance.GetAssignedColorStyle());
+            Assert.Equal(ShipColorStyle.Black, ShipManager.Instance.GetAssignedColorStyle());
             Assert.Contains(ShipManager.Instance.PlayerShip.GetComponentsInChildren<Prefetchable>(), p => p.Id == "part_cockpit_falcon");
+
+            // Accept saved at once: a restart without an orderly exit keeps the choice.
+            Engine.Reset();
+            GameRun.ForgetSingletons();
+            GameRun.Boot();
+            Assert.Equal("cockpit_falcon", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Cockpit));
+            Assert.Equal(ShipColorStyle.Black, ShipManager.Instance.GetAssignedColorStyle());
         }
 
         [Fact]

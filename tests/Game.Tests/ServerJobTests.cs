@@ -107,8 +107,10 @@ namespace Game.Tests
             Assert.True(Engine.Click(shop.ClickCatcher));
             string wallet = aldetor.savegame.SaveGameManager.Instance.GetFileHash("WalletManager");
             Assert.True(Until(() => user.Files.TryGetValue("WalletManager", out var w) && (string)w["hash"] == wallet, 5f));
-            // The files unchanged since the first push were not sent again.
-            Assert.All(first.Where(f => f.Key != "WalletManager"), f => Assert.Same(f.Value, user.Files[f.Key]));
+            // The files unchanged since the first push (the priority save stored them with the same hash) were not sent again.
+            var unchanged = first.Where(f => f.Key != "WalletManager" && (string)f.Value["hash"] == aldetor.savegame.SaveGameManager.Instance.GetFileHash(f.Key)).ToList();
+            Assert.NotEmpty(unchanged);
+            Assert.All(unchanged, f => Assert.Same(f.Value, user.Files[f.Key]));
         }
 
         /// <summary>A device logged into account u1 at the sector, its save stored; the files as the server's data lists them.</summary>
