@@ -36,7 +36,9 @@ namespace Host
             lifecycle.BetaScreen = Prefab<EndOfBetaScreen>("EndOfBetaScreen");
             Root<CanvasFader>("CanvasFader");
             Root<LoadingCanvas>("LoadingCanvas");
-            Root<LoadingBar>("LoadingBar");
+            LoadingBar loadingBar = Root<LoadingBar>("LoadingBar");
+            loadingBar.Fill = loadingBar.gameObject.AddComponent<UnityEngine.UI.Image>();
+            loadingBar.Fill.fillAmount = 0f;
             Controller(ScreenController.ScreenType.Menu);
             Root<EventSystem>("EventSystem");
         }
@@ -174,6 +176,7 @@ namespace Host
             HyperDriveButton hyperDrive = Root<HyperDriveButton>("HyperDriveButton");
             hyperDrive.MainMenu = menu;
             hyperDrive.Highlight = Highlight(hyperDrive);
+            hyperDrive.GetComponent<TutorialAwareButton>().TutorialId = "MISSILE_STORM_BUTTON";
             AbilityButton[] abilityButtons = new AbilityButton[3];
             for (int i = 0; i < abilityButtons.Length; i++)
             {
@@ -182,7 +185,12 @@ namespace Host
             }
             Root<AbilityUI>("AbilityUI").Buttons = abilityButtons;
             Credits("CreditsUI", WalletManager.Currency.Credits, ShopHelper.ShopType.Booster, menu);
-            Credits("DiamondsUI", WalletManager.Currency.Diamonds, ShopHelper.ShopType.Premium, menu);
+            // The diamonds counter stays hidden until the start tutorial shows it.
+            CreditsUI diamonds = Credits("DiamondsUI", WalletManager.Currency.Diamonds, ShopHelper.ShopType.Premium, menu);
+            diamonds.Button = diamonds.gameObject.AddComponent<TutorialAwareButton>();
+            diamonds.Button.TutorialId = "CRYSTAL_UI";
+            diamonds.Button.Activation = new aldetor.conditions.GameConditionList();
+            diamonds.Button.Activation.Conditions.Add(new aldetor.conditions.TutorialCondition { Key = "ENABLED_CRYSTAL_UI" });
             Credits("DarkMatterUI", WalletManager.Currency.DarkMatter, ShopHelper.ShopType.DarkMatter, menu);
             Root<ItemCountUI>("MedKitCountUI").Item = ItemType.MedKit;
             Root<ItemCountUI>("MissileStormCountUI").Item = ItemType.MissileStorm;
@@ -376,12 +384,13 @@ namespace Host
             Root<ScreenController>(_type + "Screens").Type = _type;
         }
 
-        static void Credits(string _name, WalletManager.Currency _currency, ShopHelper.ShopType _shop, MainMenu _menu)
+        static CreditsUI Credits(string _name, WalletManager.Currency _currency, ShopHelper.ShopType _shop, MainMenu _menu)
         {
             CreditsUI credits = Root<CreditsUI>(_name);
             credits.Currency = _currency;
             credits.ShopType = _shop;
             credits.MainMenu = _menu;
+            return credits;
         }
 
         /// <summary>

@@ -42,6 +42,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TimedInstantBoostRaisesValueForItsDurationThenReverts()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            InstantBoostConfig boost = Resources.Load<InstantBoostConfig>("Config/InstantBoosts/MGDamage");
+            double damage = BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage);
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<Chest>() != null, 60f));
+            InstantBoostManager.Instance.SetNextBoost(boost);
+            Engine.Step(5);
+            GameRun.Tap(Object.FindObjectOfType<Chest>().transform.position);
+            InstantBoostPopupScreen popup = GameRun.Find<InstantBoostPopupScreen>(2f);
+            Assert.Equal(boost.Title.LocalizedText, popup.Title.text);
+            Assert.True(Engine.Click(popup.ActivateButton));
+            Assert.Equal(damage + boost.Amount, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
+            Assert.True(InstantBoostUI.Instance.Icon.gameObject.activeSelf);
+
+            Engine.RunFor(boost.Duration - 1f);
+            Assert.Equal(damage + boost.Amount, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
+            Assert.True(GameRun.StepUntil(() => !InstantBoostUI.Instance.Icon.gameObject.activeSelf, 2f));
+            Assert.Equal(damage, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
+        }
+
+        [Fact]
         public void HyperDriveSpendsChargeDoublesAndCreditsKills()
         {
             GameRun.StartFresh();

@@ -23,6 +23,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StartTutorialShowsCrystalsThenMarksChestUntilTapped()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            var uis = (System.Collections.Generic.List<TutorialAwareUI>)typeof(TutorialManager)
+                .GetField("uis", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(TutorialManager.Instance);
+            CanvasGroup crystals = uis.Find(u => u.TutorialId == "CRYSTAL_UI").GetComponent<CanvasGroup>();
+            Assert.Equal(0f, crystals.alpha);
+            Assert.True(Engine.Click(GameRun.Find<TutorialPopup>().ClickButton));
+            Engine.Step(2);
+            Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button));
+            Engine.Step();
+            Assert.Equal(1f, crystals.alpha);
+            Assert.True(Engine.Click(GameRun.Find<UpgradeMenuScreen>().CloseButton.Button));
+
+            TutorialTargetMarker marker = GameRun.Find<TutorialTargetMarker>(5f);
+            Chest chest = InstantBoostManager.Instance.GetByName("Chest(Clone)");
+            Assert.Equal(Object.FindObjectOfType<Camera>().WorldToScreenPoint(chest.transform.position), marker.transform.position);
+            GameRun.Tap(chest.transform.position);
+            Assert.NotNull(GameRun.Find<InstantBoostPopupScreen>(2f));
+            Assert.True(GameRun.StepUntil(() => marker == null, 2f));
+        }
+
+        [Fact]
         public void BlockedButtonIsRefusedUntilUnblocked()
         {
             GameRun.StartFresh();
