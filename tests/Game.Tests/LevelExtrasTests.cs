@@ -27,6 +27,8 @@ namespace Game.Tests
             GameRun.StartFresh();
             GameRun.Boot();
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<Chest>() != null, 60f));
+            // A currency reward; the timed ones have their own test.
+            InstantBoostManager.Instance.SetNextBoost(Resources.Load<InstantBoostConfig>("Config/InstantBoosts/Diamonds"));
             Engine.Step(5);
             GameRun.Tap(Object.FindObjectOfType<Chest>().transform.position);
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<InstantBoostPopupScreen>() != null, 2f));
@@ -60,7 +62,8 @@ namespace Game.Tests
 
             Engine.RunFor(boost.Duration - 1f);
             Assert.Equal(damage + boost.Amount, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
-            Assert.True(GameRun.StepUntil(() => !InstantBoostUI.Instance.Icon.gameObject.activeSelf, 2f));
+            // The boost's time stands still while a sector change plays.
+            Assert.True(GameRun.StepUntil(() => !InstantBoostUI.Instance.Icon.gameObject.activeSelf, 10f));
             Assert.Equal(damage, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
         }
 
@@ -106,6 +109,26 @@ namespace Game.Tests
                 Assert.True(Engine.Click(entry.UpgradeButton));
             }
             Assert.All(Enumerable.Range(0, 3), i => Assert.True(states[i].CurrentValue > before[i]));
+        }
+
+        [Fact]
+        public void ObjectiveRedrawnAfterItsRewardStartsIncomplete()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            Assert.True(GameRun.StepUntil(() => ObjectivesManager.Instance.IsActive, 5f));
+            ObjectiveState machineGun = ObjectivesManager.Instance.activeObjectives.Single(o => o.Type == ObjectiveConfig.ObjectiveType.UpgradeMachinegun);
+            WalletManager.Instance.AddCredits(1e9);
+            while (!machineGun.IsCompleted)
+            {
+                ShipManager.Instance.UpgradeShipProperty(ShipPropertyType.MachineGun);
+            }
+            ObjectivesManager.Instance.TakeObjectiveReward(machineGun);
+            // The other two types are active, so the redraw repeats the rewarded one.
+            ObjectiveState next = ObjectivesManager.Instance.activeObjectives.Single(o => o.Type == ObjectiveConfig.ObjectiveType.UpgradeMachinegun);
+            Assert.NotSame(machineGun, next);
+            Assert.False(next.IsCompleted);
+            Assert.True(next.NeededValue > ShipManager.Instance.GetLevel(ShipPropertyType.MachineGun));
         }
 
         [Fact]

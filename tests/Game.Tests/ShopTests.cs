@@ -108,6 +108,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PackBannersShowTheirAmountsAndPurchaseAnswersUnpaid()
+        {
+            GameRun.StartFresh();
+            GameRun.Boot();
+            GameProgressManager.Instance.PremiumSectorJump(3);
+            GameProgressManager.Instance.Ascend();
+            // As the level does at its start.
+            PromotionManager.Instance.CheckActivePromotion();
+            TopHud hud = Object.FindObjectOfType<TopHud>();
+            BoosterShopScreen booster = Open<BoosterShopScreen>(hud.BoosterShopButton.Button);
+            StarterPack starter = booster.Content.GetComponentInChildren<StarterPack>();
+            Assert.Equal(new[] { "100", "3", "3" }, new[] { starter.CrystalAmount, starter.MissileStormAmount, starter.RepairKitAmount }.Select(t => t.Text.text));
+            Assert.True(Engine.Click(booster.ClickCatcher));
+            Engine.Step(10);
+
+            double darkMatter = WalletManager.Instance.DarkMatter;
+            DarkMatterPack pack = Open<DarkMatterShopScreen>(hud.ShopButton.Button).GetComponentInChildren<DarkMatterPack>();
+            Assert.Equal(aldetor.util.GameUtil.DoubleToFormatedString(WalletManager.Instance.GetDarkMatterPackageAmount(1), false), pack.DarkMatterAmount.text);
+            Assert.True(Engine.Click(pack.BuyButton));
+            Assert.NotNull(GameRun.Find<PurchaseFailedScreen>(5f));
+            Assert.Equal(darkMatter, WalletManager.Instance.DarkMatter);
+        }
+
+        [Fact]
         public void UpgradeSpendsCreditsAndRaisesLevel()
         {
             GameRun.StartFresh();
