@@ -128,17 +128,19 @@ namespace aldetor.savegame
 		}
 
 		/// <summary>
-		/// Asks every known manager that is still alive to save its data.
+		/// The known managers, less those whose MonoBehaviour was destroyed.
+		/// </summary>
+		private List<ISaveGameDataManager> liveManagers()
+		{
+			return new List<ISaveGameDataManager>(managers.Values).FindAll(_m => !(_m is UnityEngine.Object && (UnityEngine.Object)_m == null));
+		}
+
+		/// <summary>
+		/// Asks every live manager to save its data.
 		/// </summary>
 		private void saveManagers()
 		{
-			foreach (ISaveGameDataManager manager in new List<ISaveGameDataManager>(managers.Values))
-			{
-				if (!(manager is UnityEngine.Object && (UnityEngine.Object)manager == null))
-				{
-					manager.SaveData();
-				}
-			}
+			liveManagers().ForEach(_m => _m.SaveData());
 		}
 
 		private static string hash(SaveGameDataV3 _data)
@@ -281,9 +283,9 @@ namespace aldetor.savegame
 
 		public void RefreshDataManagers()
 		{
-			foreach (ISaveGameDataManager manager in new List<ISaveGameDataManager>(managers.Values))
+			foreach (ISaveGameDataManager manager in liveManagers())
 			{
-				if (!(manager is UnityEngine.Object && (UnityEngine.Object)manager == null) && manager.supportsRefresh())
+				if (manager.supportsRefresh())
 				{
 					manager.RefreshData();
 				}
