@@ -172,6 +172,8 @@ namespace Host
             abilityEntry.Highlight = Highlight(abilityEntry, true);
             abilityMenu.AbilityEntry = abilityEntry.GetComponent<Prefetchable>();
             menu.AbilityMenu = abilityMenu;
+            menu.ObjectivesButton = Root<TutorialAwareButton>("ObjectivesButton");
+            menu.ObjectiveMenu = Resources.Load<ObjectiveMenuScreen>("Prefabs/ObjectiveMenuScreen");
             Root<TopHud>("TopHud").MainMenu = menu;
             HyperDriveButton hyperDrive = Root<HyperDriveButton>("HyperDriveButton");
             hyperDrive.MainMenu = menu;

@@ -7,7 +7,7 @@ using aldetor.util;
 namespace aldetor.ui
 {
 	/// <summary>
-	/// Main menu hub that opens the upgrade, ability, options and instant boost screens, and shows
+	/// Main menu hub that opens the upgrade, ability, objectives, options and instant boost screens, and shows
 	/// or hides modal menus behind a click catcher.
 	/// </summary>
 	public class MainMenu : MonoBehaviour
@@ -26,6 +26,11 @@ namespace aldetor.ui
         public TutorialAwareButton AbilityMenuButton;
         #endregion
 
+        #region Objectives
+        [Header("Objectives")]
+        public TutorialAwareButton ObjectivesButton;
+        #endregion
+
         #region Screens
         [Header("Screens")]
 		public IScreen ShopMenu;
@@ -33,6 +38,7 @@ namespace aldetor.ui
         public IScreen InstantBoostPopup;
         public IScreen UpgradeMenu;
         public IScreen AbilityMenu;
+        public IScreen ObjectiveMenu;
         #endregion
 
         private Transform activeMenu;
@@ -46,6 +52,8 @@ namespace aldetor.ui
             UpgradeButton.Clicked += onUpgradeButton;
 
             AbilityMenuButton.Clicked += onAbilityButton;
+
+            ObjectivesButton.Clicked += onObjectivesButton;
 
             GameProgressManager.Instance.BossStateChanged += onBossStateChanged;
         }
@@ -166,6 +174,18 @@ namespace aldetor.ui
             };
 
             ScreenController.MenuInstance.PushScreen(AbilityMenu, config);
+        }
+
+        private void onObjectivesButton(TutorialAwareButton _tutorialAwareButton)
+        {
+            ObjectiveMenuScreen.Config config = new ObjectiveMenuScreen.Config();
+
+            config.CloseCallback = delegate
+            {
+                ScreenController.MenuInstance.PopScreen();
+            };
+
+            ScreenController.MenuInstance.PushScreen(ObjectiveMenu, config);
         }
 
         #region Popup Menus

@@ -140,6 +140,9 @@ namespace aldetor.ui
         /// </summary>
         public void Reset()
         {
+            // A released entry stays under the screen's Content, so taking the screen from its pool
+            // resets it too; unhooking first keeps one handler, or one tap takes two rewards.
+            TakeButton.Clicked -= onTakeButton;
             TakeButton.Clicked += onTakeButton;
 
             TakeButton.GetComponent<Button>().interactable = false;

@@ -111,24 +111,45 @@ namespace Game.Tests
             Assert.All(Enumerable.Range(0, 3), i => Assert.True(states[i].CurrentValue > before[i]));
         }
 
+        /// <summary>The objectives screen as its button opens it, with its three entries.</summary>
+        static ObjectiveMenuEntryUI[] OpenObjectives()
+        {
+            Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().ObjectivesButton.Button));
+            ObjectiveMenuScreen screen = GameRun.Find<ObjectiveMenuScreen>(5f);
+            Engine.Step(5);
+            return screen.Content.GetComponentsInChildren<ObjectiveMenuEntryUI>();
+        }
+
         [Fact]
-        public void ObjectiveRedrawnAfterItsRewardStartsIncomplete()
+        public void ObjectivesScreenTakesACompletedRewardOnceAndShowsItsIncompleteRedraw()
         {
             GameRun.StartFresh();
             GameRun.Boot();
             Assert.True(GameRun.StepUntil(() => ObjectivesManager.Instance.IsActive, 5f));
+            ObjectiveMenuEntryUI[] entries = OpenObjectives();
+            Assert.Equal(3, entries.Length);
+            Assert.All(entries, e => Assert.False(Engine.Click(e.TakeButton.Button)));
+            Assert.True(Engine.Click(Object.FindObjectOfType<ObjectiveMenuScreen>().CloseButton.Button));
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<ObjectiveMenuScreen>() == null, 5f));
             ObjectiveState machineGun = ObjectivesManager.Instance.activeObjectives.Single(o => o.Type == ObjectiveConfig.ObjectiveType.UpgradeMachinegun);
+            int index = ObjectivesManager.Instance.activeObjectives.IndexOf(machineGun);
             WalletManager.Instance.AddCredits(1e9);
             while (!machineGun.IsCompleted)
             {
                 ShipManager.Instance.UpgradeShipProperty(ShipPropertyType.MachineGun);
             }
-            ObjectivesManager.Instance.TakeObjectiveReward(machineGun);
+            // Reopened, the pooled entries are taken again.
+            entries = OpenObjectives();
+            double diamonds = WalletManager.Instance.Diamonds;
+            Assert.True(Engine.Click(entries[index].TakeButton.Button));
+            Assert.Equal(diamonds + 5, WalletManager.Instance.Diamonds);
             // The other two types are active, so the redraw repeats the rewarded one.
-            ObjectiveState next = ObjectivesManager.Instance.activeObjectives.Single(o => o.Type == ObjectiveConfig.ObjectiveType.UpgradeMachinegun);
+            ObjectiveState next = ObjectivesManager.Instance.activeObjectives[index];
             Assert.NotSame(machineGun, next);
-            Assert.False(next.IsCompleted);
             Assert.True(next.NeededValue > ShipManager.Instance.GetLevel(ShipPropertyType.MachineGun));
+            ObjectiveMenuEntryUI shown = Object.FindObjectOfType<ObjectiveMenuScreen>().Content.GetComponentsInChildren<ObjectiveMenuEntryUI>()[index];
+            Assert.Equal("Upgrade the machine gun to level " + next.NeededValue, shown.Description.text);
+            Assert.False(shown.TakeButton.Button.interactable);
         }
 
         [Fact]
