@@ -103,6 +103,15 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
+        /// <summary>Clicks the button (null: none) and returns the screen it opens once that has faded in.</summary>
+        internal static T Open<T>(UnityEngine.UI.Button _button) where T : UnityEngine.Object
+        {
+            Xunit.Assert.True(_button == null || Engine.Click(_button));
+            T found = Find<T>(5f);
+            Engine.Step(9);
+            return found;
+        }
+
         /// <summary>Starts the game server stand-in on a free port and maps the game's backend host onto it.</summary>
         internal static MicroFireServer.Server StartServer(string _dataFile = null)
         {

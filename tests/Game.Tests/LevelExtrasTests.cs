@@ -114,9 +114,7 @@ namespace Game.Tests
         /// <summary>The objectives screen as its button opens it, with its three entries.</summary>
         static ObjectiveMenuEntryUI[] OpenObjectives()
         {
-            Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().ObjectivesButton.Button));
-            ObjectiveMenuScreen screen = GameRun.Find<ObjectiveMenuScreen>(5f);
-            Engine.Step(5);
+            ObjectiveMenuScreen screen = GameRun.Open<ObjectiveMenuScreen>(Object.FindObjectOfType<MainMenu>().ObjectivesButton.Button);
             return screen.Content.GetComponentsInChildren<ObjectiveMenuEntryUI>();
         }
 

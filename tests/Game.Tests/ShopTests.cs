@@ -11,18 +11,10 @@ namespace Game.Tests
     [Collection("GameState")]
     public class ShopTests
     {
-        static T Open<T>(UnityEngine.UI.Button _button) where T : Object
-        {
-            Assert.True(_button == null || Engine.Click(_button));
-            T found = GameRun.Find<T>(5f);
-            Engine.Step(9);
-            return found;
-        }
-
         static void Confirm(UnityEngine.UI.Button _buy)
         {
             Engine.Click(_buy);
-            Engine.Click(Open<ConfirmCrystalPurchaseUI>(null).BuyButton);
+            Engine.Click(GameRun.Open<ConfirmCrystalPurchaseUI>(null).BuyButton);
             Engine.Step(5);
         }
 
@@ -35,7 +27,7 @@ namespace Game.Tests
             wallet.AddDiamonds(35 - wallet.Diamonds);
             int medKits = wallet.MedKits, storms = wallet.MissileStorm;
             double credits = wallet.Credits;
-            BoosterShopScreen shop = Open<BoosterShopScreen>(Object.FindObjectOfType<TopHud>().BoosterShopButton.Button);
+            BoosterShopScreen shop = GameRun.Open<BoosterShopScreen>(Object.FindObjectOfType<TopHud>().BoosterShopButton.Button);
             BoosterShopEntryUI[] entries = shop.GetComponentsInChildren<BoosterShopEntryUI>();
             BoosterShopEntryUI Entry(ShopItemConfig.ShopItemType _type) => entries.First(e => e.ShopItem.ItemType == _type);
             Confirm(Entry(ShopItemConfig.ShopItemType.MedKit).Button);
@@ -49,7 +41,7 @@ namespace Game.Tests
             Engine.Click(shop.GetComponentInChildren<FreeGiftShopItemUI>().BuyButton.Button);
             Assert.True(GameRun.StepUntil(() => wallet.Diamonds == 5, 2f));
             Engine.Click(Entry(ShopItemConfig.ShopItemType.MedKit).Button);
-            Assert.NotNull(Open<NotEnoughCrystalsOverlay>(null));
+            Assert.NotNull(GameRun.Open<NotEnoughCrystalsOverlay>(null));
             Assert.Equal(5, wallet.Diamonds);
         }
 
@@ -59,15 +51,15 @@ namespace Game.Tests
             GameRun.StartFresh();
             GameRun.Boot();
             WalletManager.Instance.UseDiamonds(WalletManager.Instance.Diamonds);
-            BoosterShopScreen booster = Open<BoosterShopScreen>(Object.FindObjectOfType<TopHud>().BoosterShopButton.Button);
+            BoosterShopScreen booster = GameRun.Open<BoosterShopScreen>(Object.FindObjectOfType<TopHud>().BoosterShopButton.Button);
             Engine.Click(booster.GetComponentInChildren<BoosterShopEntryUI>().Button);
-            PremiumShopScreen shop = Open<PremiumShopScreen>(Open<NotEnoughCrystalsOverlay>(null).Button);
+            PremiumShopScreen shop = GameRun.Open<PremiumShopScreen>(GameRun.Open<NotEnoughCrystalsOverlay>(null).Button);
             Assert.Equal(3, shop.entries.Count);
             Assert.All(shop.entries, e => Assert.Equal("0.99 USD", e.PriceLabel.text));
 
             // Billing answers unpaid: PurchaseFailed; even a paid answer is refused by receipt validation.
             Assert.True(Engine.Click(shop.entries[0].PurchaseButton));
-            Open<PurchaseFailedScreen>(null);
+            GameRun.Open<PurchaseFailedScreen>(null);
             Assert.Equal(Lifecycle.LifecycleState.Level, GameRun.State());
             Engine.CompleteNextPurchaseForTest();
             Assert.True(Engine.Click(shop.entries[0].PurchaseButton));
@@ -83,7 +75,7 @@ namespace Game.Tests
             WalletManager wallet = WalletManager.Instance;
             wallet.AddDarkMatter(10 - wallet.DarkMatter);
             wallet.AddDiamonds(10 - wallet.Diamonds);
-            DarkMatterShopScreen shop = Open<DarkMatterShopScreen>(Object.FindObjectOfType<TopHud>().ShopButton.Button);
+            DarkMatterShopScreen shop = GameRun.Open<DarkMatterShopScreen>(Object.FindObjectOfType<TopHud>().ShopButton.Button);
             DarkMatterShopEntryUI[] slots = shop.DarkMatterShop.Slots.Select(t => t.GetComponentInChildren<DarkMatterShopEntryUI>()).ToArray();
             Assert.Equal(6, slots.Count(e => e != null));
             Assert.DoesNotContain(BoostManager.Instance.GetShopList(), e => e.Type == BoostType.DarkMatterDropInc);
@@ -97,13 +89,13 @@ namespace Game.Tests
 
             DarkMatterOfferUI offer = shop.GetComponentInChildren<DarkMatterOfferUI>();
             Engine.Click(offer.BuyButton);
-            Engine.Click(Open<ConfirmCrystalPurchaseUI>(null).BuyButton);
+            Engine.Click(GameRun.Open<ConfirmCrystalPurchaseUI>(null).BuyButton);
             Assert.True(wallet.DarkMatter > 0);
             Assert.Equal(0, wallet.Diamonds);
             wallet.AddDiamonds(10);
             Engine.Step(5);
             Engine.Click(offer.BuyButton);
-            Assert.NotNull(Open<NoMorePurchasesOverlay>(null));
+            Assert.NotNull(GameRun.Open<NoMorePurchasesOverlay>(null));
             Assert.Equal(10, wallet.Diamonds);
         }
 
@@ -117,14 +109,14 @@ namespace Game.Tests
             // As the level does at its start.
             PromotionManager.Instance.CheckActivePromotion();
             TopHud hud = Object.FindObjectOfType<TopHud>();
-            BoosterShopScreen booster = Open<BoosterShopScreen>(hud.BoosterShopButton.Button);
+            BoosterShopScreen booster = GameRun.Open<BoosterShopScreen>(hud.BoosterShopButton.Button);
             StarterPack starter = booster.Content.GetComponentInChildren<StarterPack>();
             Assert.Equal(new[] { "100", "3", "3" }, new[] { starter.CrystalAmount, starter.MissileStormAmount, starter.RepairKitAmount }.Select(t => t.Text.text));
             Assert.True(Engine.Click(booster.ClickCatcher));
             Engine.Step(10);
 
             double darkMatter = WalletManager.Instance.DarkMatter;
-            DarkMatterPack pack = Open<DarkMatterShopScreen>(hud.ShopButton.Button).GetComponentInChildren<DarkMatterPack>();
+            DarkMatterPack pack = GameRun.Open<DarkMatterShopScreen>(hud.ShopButton.Button).GetComponentInChildren<DarkMatterPack>();
             Assert.Equal(aldetor.util.GameUtil.DoubleToFormatedString(WalletManager.Instance.GetDarkMatterPackageAmount(1), false), pack.DarkMatterAmount.text);
             Assert.True(Engine.Click(pack.BuyButton));
             Assert.NotNull(GameRun.Find<PurchaseFailedScreen>(5f));
@@ -136,7 +128,7 @@ namespace Game.Tests
         {
             GameRun.StartFresh();
             GameRun.Boot();
-            UpgradeMenuScreen screen = Open<UpgradeMenuScreen>(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button);
+            UpgradeMenuScreen screen = GameRun.Open<UpgradeMenuScreen>(Object.FindObjectOfType<MainMenu>().UpgradeButton.Button);
             UpgradePropertyEntryUI entry = screen.Content.GetComponentInChildren<UpgradePropertyEntryUI>();
             ShipPropertyType type = ShipPropertyType.Missile;
             int level = ShipManager.Instance.GetLevel(type);
