@@ -80,9 +80,9 @@ namespace aldetor {
 				}
 				// If no track for given id, play boss track
 				if(trackConfig == null) {
-					// With five or more loaded tracks this is the last one; seven tracks gives
-					// index 6.
-					trackConfig = backgroundMusicConfig[System.Math.Max(backgroundMusicConfig.Length - 1, 4)];
+					// With five or more loaded tracks this is index 4; with fewer it is the
+					// last one.
+					trackConfig = backgroundMusicConfig[System.Math.Min(backgroundMusicConfig.Length - 1, 4)];
 				}
 
 				audioSourceComp.clip = trackConfig.Music;
