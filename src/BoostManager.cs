@@ -291,7 +291,7 @@ namespace aldetor
             for (int i = 0; i < shopEntries.Count; i++)
             {
                 PermanentBoostShopEntry entry = shopEntries[i];
-                if (entry.Type == _type && entry.CountingNumber > count)
+                if (entry != null && entry.Type == _type && entry.CountingNumber > count)
                 {
                     count = entry.CountingNumber;
                 }
@@ -549,7 +549,7 @@ namespace aldetor
 
         /// <summary>
         /// Only definitions whose Conditions pass are candidates, each offered at its next level.
-        /// The cheapest by Cost is returned, or null when nothing qualifies.
+        /// One is picked at random, weighted by Chance, or null when nothing qualifies.
         /// </summary>
         public PermanentBoostShopEntry GetRandomPermanentBoost() {
             List<PermanentBoostConfig> evalPermanentBoosts = new List<PermanentBoostConfig>();
@@ -578,10 +578,15 @@ namespace aldetor
                 possibleShopEntries.Add(newEntry);
             }
 
-            possibleShopEntries.Sort((_a, _b) => _a.Cost.CompareTo(_b.Cost));
-
             if (possibleShopEntries.Count > 0) {
-                return possibleShopEntries[0];
+                float roll = UnityEngine.Random.Range(0f, cumulativeChance);
+                for (int i = 0; i < evalPermanentBoosts.Count; i++) {
+                    roll -= evalPermanentBoosts[i].Chance;
+                    if (roll < 0) {
+                        return possibleShopEntries[i];
+                    }
+                }
+                return possibleShopEntries[possibleShopEntries.Count - 1];
             }
 
             return null;

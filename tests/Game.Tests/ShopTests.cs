@@ -79,13 +79,13 @@ namespace Game.Tests
             DarkMatterShopEntryUI[] slots = shop.DarkMatterShop.Slots.Select(t => t.GetComponentInChildren<DarkMatterShopEntryUI>()).ToArray();
             Assert.Equal(6, slots.Count(e => e != null));
             Assert.DoesNotContain(BoostManager.Instance.GetShopList(), e => e.Type == BoostType.DarkMatterDropInc);
-            PermanentBoostShopEntry bought = BoostManager.Instance.GetShopList()[0];
-            Assert.Equal(BoostType.MachineGunDamageInc, bought.Type);
-            Assert.True(Engine.Click(slots[0].Button));
+            int slot = BoostManager.Instance.GetShopList().FindIndex(e => e.Type == BoostType.MachineGunDamageInc);
+            PermanentBoostShopEntry bought = BoostManager.Instance.GetShopList()[slot];
+            Assert.True(Engine.Click(slots[slot].Button));
             Assert.Equal(0, wallet.DarkMatter);
             Assert.Equal(1.1, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
-            Assert.True(GameRun.StepUntil(() => shop.DarkMatterShop.Slots[0].GetComponentInChildren<DarkMatterShopEntryUI>() != slots[0], 2f));
-            Assert.NotSame(bought, BoostManager.Instance.GetShopList()[0]);
+            Assert.True(GameRun.StepUntil(() => shop.DarkMatterShop.Slots[slot].GetComponentInChildren<DarkMatterShopEntryUI>() != slots[slot], 2f));
+            Assert.NotSame(bought, BoostManager.Instance.GetShopList()[slot]);
 
             DarkMatterOfferUI offer = shop.GetComponentInChildren<DarkMatterOfferUI>();
             Engine.Click(offer.BuyButton);
