@@ -52,14 +52,18 @@ namespace aldetor
 			{
 				target = d;
 
-				// Each lock adds a Died handler and nothing here removes it, so a handler may be
-				// left on a target that is let go for another reason.
+				// Each lock adds a Died handler, which is removed when the target is released
+				// or the drone is reset.
 				d.Died += onObjectDied;
 			}
 		}
 
 		private void releaseTarget()
 		{
+			if (target != null)
+			{
+				target.Died -= onObjectDied;
+			}
 			target = null;
 			weapon.DeactivateBeam();
 
@@ -124,6 +128,10 @@ namespace aldetor
 		{
 			active = false;
 			state = State.None;
+			if (target != null)
+			{
+				target.Died -= onObjectDied;
+			}
 			target = null;
 			waitTimer = 0f;
 		}
