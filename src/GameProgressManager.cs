@@ -204,6 +204,7 @@ namespace aldetor {
 
 		public void RefreshData() {
 			restoreState();
+			calculateSectorData();
 		}
 
 		public void SaveData() {
