@@ -66,8 +66,7 @@ namespace aldetor
 
             if (state == TouchState.Down)
             {
-                var touchPos = RectTransformUtility.WorldToScreenPoint(Camera2D, position);
-                isTrackingTouch = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, touchPos, Camera2D);
+                isTrackingTouch = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, position, Camera2D);
                 lastTouchPositionSet = true;
                 lastTouchPosition = position;
             }
