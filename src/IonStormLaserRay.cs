@@ -158,7 +158,7 @@ namespace aldetor
 
 			// damage is a per-second rate, so each hit collider receives this frame's share times
 			// the crit factor rolled when the beam started.
-			double currentDamage = damage * Time.deltaTime;
+			double currentDamage = damage * dt;
 			if (beamActive) {
 				var ray = new Ray(transform.position, transform.rotation * Vector3.forward);
 				var hits = Physics.RaycastAll(ray, 100000000, 1 << LayerMask.NameToLayer("Enemy"));
