@@ -217,8 +217,7 @@ namespace aldetor
 							Deactivate();
 						}
 					}
-
-					if (state == State.PendingShutdown)
+					else if (state == State.PendingShutdown)
 					{
 						if (!beamActive)
 						{
