@@ -108,7 +108,8 @@ namespace aldetor
 				LifecycleState.Resume,
 				new List<LifecycleState> {
 					LifecycleState.IdleReward,
-					LifecycleState.Level
+					LifecycleState.Level,
+					LifecycleState.Hangar
 				}
 			);
 

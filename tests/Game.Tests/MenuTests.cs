@@ -63,6 +63,12 @@ namespace Game.Tests
             Assert.True(Engine.Click(GameRun.Find<OptionsScreen>(5f).HangarButton));
             HangarMenu hangar = GameRun.Find<HangarMenu>(5f);
             Assert.Equal(Lifecycle.LifecycleState.Hangar, GameRun.State());
+            // A short pause resumes into a new hangar.
+            Engine.Pause(true);
+            Engine.Pause(false);
+            Assert.True(GameRun.StepUntil(() => hangar == null, 5f));
+            hangar = GameRun.Find<HangarMenu>(5f);
+            Assert.Equal(Lifecycle.LifecycleState.Hangar, GameRun.State());
 
             ShipPartEntryUI falcon = Array.Find(hangar.Content.GetComponentsInChildren<ShipPartEntryUI>(), e => e.Config.Id == "cockpit_falcon");
             Assert.True(Engine.Click(falcon.Button.Button));
