@@ -186,6 +186,8 @@ public class MissileProjectile : MonoBehaviour, ISanityCheck, IPoolingAware, IPr
 		// An inactive target counts as lost, and its pending damage is withdrawn.
 		if( target != null && !target.gameObject.activeInHierarchy ) {
 			target.ReduceFutureDamage (damage);
+			target.Died -= OnTargetDied;
+			target.ObjectReleased -= OnTargetReleased;
 			target = null;
 		}
 		//If there is no target, but we aren't a player shot: Try to retarget!
