@@ -163,8 +163,8 @@ namespace aldetor
         #endregion
 
         /// <summary>
-        /// The constructor calls restoreState, which assigns every field here except
-        /// registeredForNotifications. Only that field keeps its initializer.
+        /// The constructor calls restoreState, which assigns every field here. No field keeps
+        /// its initializer.
         /// </summary>
         private bool pauseGameInMenu = true;
         private bool disableDamageNumbers;
@@ -209,6 +209,7 @@ namespace aldetor
 
             pauseGameInMenu = _data.PaueGameInMenu;
             disableDamageNumbers = _data.DisableDamageNumbers;
+            registeredForNotifications = _data.RegisteredForNotifications;
             disabledNotifications = _data.DisableNotifications;
 
             sfxVolume = _data.SFXVolume;
@@ -228,6 +229,7 @@ namespace aldetor
 
             _data.DisableDamageNumbers = disableDamageNumbers;
             _data.PaueGameInMenu = pauseGameInMenu;
+            _data.RegisteredForNotifications = registeredForNotifications;
             _data.DisableNotifications = disabledNotifications;
 
             _data.MusicVolume = musicVolume;
