@@ -343,6 +343,7 @@ namespace aldetor
 		public void RefreshData( )
 		{
 			restoreState( );
+			setDpsDirty( );
 		}
 
 
@@ -774,6 +775,8 @@ namespace aldetor
 				if (playerShip != null)
 				{
 					playerShip.BeforeLethalPlayerDamage -= onBeforeLethalPlayerDamage;
+					for (var i = playerShip.ShipPartContainer.childCount - 1; i >= 0; i--)
+						PooledObjectManager.Instance.ReleaseObject(playerShip.ShipPartContainer.GetChild(i).gameObject);
 					PooledObjectManager.Instance.ReleaseObject(playerShip.gameObject);
 				}
 
