@@ -85,6 +85,10 @@ namespace aldetor
         {
             disarmed = false;
             ProjectileManager.Instance.Register(this);
+            if (MissileTrail != null)
+            {
+                trail = PooledObjectManager.Instance.GetObject(MissileTrail, transform.position, transform.rotation);
+            }
         }
 
         public void Update_internal(float _dt)
