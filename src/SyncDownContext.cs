@@ -54,6 +54,8 @@ namespace aldetor
 			// screen.
 			if(_success)
 			{
+				MicroFireSavegameService.Instance.PullCompleted -= onPullCompleted;
+				MicroFireSavegameService.Instance.PullProgressUpdated -= onPullProgressUpdated;
 				MicroFireSavegameService.Instance.ClearConflict();
 				
 				// Data managers reload the pulled save before the queue is cleared, public mode is
