@@ -70,6 +70,11 @@ namespace aldetor.config {
 					}
 				}
 			}
+			for (var i=0; i<Modifiers.Length; i++) {
+				if (Modifiers[i]==null) {
+					Modifiers[i]=new ShipPartModifier();
+				}
+			}
 		}
 		public int TierCount {
 			get { return 5;}
