@@ -79,9 +79,13 @@ namespace aldetor.microfire {
         /// </summary>
         private void onTrackerResponse(int _status, string _response) {
             if (_status == 200) {
-                var response = JsonUtility.FromJson<TrackerResponse>(_response);
-                if (response != null) {
-                    TrackingManager.Instance.SetAckSequenceNumber(response.ackSeq);
+                try {
+                    var response = JsonUtility.FromJson<TrackerResponse>(_response);
+                    if (response != null) {
+                        TrackingManager.Instance.SetAckSequenceNumber(response.ackSeq);
+                    }
+                } catch (ArgumentException) {
+                    // Malformed body acknowledges nothing.
                 }
             }
 
