@@ -279,7 +279,8 @@ namespace aldetor.microfire
 				LoginResponse response = JsonUtility.FromJson<LoginResponse> (_text);
 				
 				// A remote account that differs from the stored one is a conflict unless forced.
-				// When forced, the Facebook session is used and the stored userId stays as it is.
+				// When forced, the Facebook session is used and the stored credentials are replaced
+				// by the Facebook user.
 				if (userId != null && response.userId != userId && !forceFacebook) {
 					CFLog.Log ("MF_AUTH: Detected different User. local:" + userId + " remote:" + response.userId);
 					//Conflict
@@ -290,7 +291,11 @@ namespace aldetor.microfire
 						loginWithCredentials();
 					});
 				} else {
-					if(userId == null){
+					if(forceFacebook){
+						userId = response.userId;
+						password = null;
+						saveState();
+					}else if(userId == null){
 						userId = response.userId;
 					}
 					setSessionId(response.sessionId);
