@@ -38,7 +38,8 @@ namespace aldetor.objectives
             saveData.ActiveObjectivesData = new List<ObjectiveStateData_v02>();
             for (int i=0; i < activeObjectives.Count; i++)
             {
-                saveData.ActiveObjectivesData.Add(activeObjectives[i].Data);
+                if (activeObjectives[i] != null)
+                    saveData.ActiveObjectivesData.Add(activeObjectives[i].Data);
             }
             return saveData;
         }
@@ -155,7 +156,7 @@ namespace aldetor.objectives
             for (int i = 0; i < activeObjectives.Count; i++)
             {
                 ObjectiveState objective = activeObjectives[i];
-                if (objective.Type == ObjectiveConfig.ObjectiveType.CollectCredits)
+                if (objective != null && objective.Type == ObjectiveConfig.ObjectiveType.CollectCredits)
                 {
                     objective.Increment(_amount);
                 }
@@ -205,7 +206,7 @@ namespace aldetor.objectives
             for (int i = 0; i < activeObjectives.Count; i++)
             {
                 ObjectiveState objective = activeObjectives[i];
-                if (matchObjectiveToAbility(objective.Type, _shipAbilityType))
+                if (objective != null && matchObjectiveToAbility(objective.Type, _shipAbilityType))
                 {
                     objective.Increment(1);
                 }
@@ -242,7 +243,7 @@ namespace aldetor.objectives
             for (int i = 0; i < activeObjectives.Count; i++)
             {
                 ObjectiveState objective = activeObjectives[i];
-                if (matchObjectiveToShipProperty(objective.Type, _shipPropertyType))
+                if (objective != null && matchObjectiveToShipProperty(objective.Type, _shipPropertyType))
                 {
                     objective.Increment(1);
                 }
@@ -259,7 +260,7 @@ namespace aldetor.objectives
             for (int i = 0; i < activeObjectives.Count; i++)
             {
                 ObjectiveState objective = activeObjectives[i];
-                if (objective.Type == ObjectiveConfig.ObjectiveType.DefeatBosses)
+                if (objective != null && objective.Type == ObjectiveConfig.ObjectiveType.DefeatBosses)
                 {
                     objective.Increment(1);
                 }
@@ -275,7 +276,7 @@ namespace aldetor.objectives
             for (int i = 0; i < activeObjectives.Count; i++)
             {
                 ObjectiveState objective = activeObjectives[i];
-                if (objective.Type == ObjectiveConfig.ObjectiveType.CompleteSectors)
+                if (objective != null && objective.Type == ObjectiveConfig.ObjectiveType.CompleteSectors)
                 {
                     objective.Increment(1);
                 }
@@ -300,7 +301,7 @@ namespace aldetor.objectives
             for (int i = 0; i < activeObjectives.Count; i++)
             {
                 ObjectiveState objective = activeObjectives[i];
-                if (objective.Type == ObjectiveConfig.ObjectiveType.DefeatEnemies)
+                if (objective != null && objective.Type == ObjectiveConfig.ObjectiveType.DefeatEnemies)
                 {
                     objective.Increment(1);
                 }
@@ -368,7 +369,7 @@ namespace aldetor.objectives
         {
             for(int i=0; i < activeObjectives.Count; i++)
             {
-                if(activeObjectives[i].Type == _type)
+                if(activeObjectives[i] != null && activeObjectives[i].Type == _type)
                 {
                     return activeObjectives[i].IsCompleted;
                 }
@@ -397,7 +398,8 @@ namespace aldetor.objectives
             HashSet<ObjectiveConfig.ObjectiveType> existing = new HashSet<ObjectiveConfig.ObjectiveType>();
             for (int i = 0; i < activeObjectives.Count; i++)
             {
-                existing.Add(activeObjectives[i].Type);
+                if (activeObjectives[i] != null)
+                    existing.Add(activeObjectives[i].Type);
             }
             List<ObjectiveConfig> list = new List<ObjectiveConfig>();
             for (int i = 0; i < objectives.Length; i++)
