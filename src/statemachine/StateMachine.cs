@@ -133,7 +133,7 @@ namespace aldetor.statemachine {
 
 			completedMiniStateMachiens++;
 			// Completed fires once the count reaches the number of runs.
-			if (completedMiniStateMachiens >= stateMachines.Count) {
+			if (completedMiniStateMachiens >= getRepeatCount()) {
 				if (Completed != null) {
 					Completed(this);
 				}
