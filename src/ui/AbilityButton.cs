@@ -127,6 +127,10 @@ namespace aldetor.ui
 		/// </summary>
 		private void onabilitystateChanged(PlayerShipAbilityConfig _ability, AbilityState _state)
 		{
+			if (ability == null)
+			{
+				return;
+			}
 			bool blocked = AbilityManager.Instance.IsAbilityBlocked(ability);
 			// Events for other abilities only reapply the blocked check with the stored state.
 			if (ability != null && _ability.Id == ability.Id)
@@ -139,7 +143,7 @@ namespace aldetor.ui
 				timerActive = false;
 				DisabledImage.gameObject.SetActive(false);
 				Timer.gameObject.SetActive(false);
-				Button.Button.interactable = true;
+				Button.Button.interactable = ability.Ability != null;
 			}
 				
 			if ((blocked && state == AbilityState.Available )|| state == AbilityState.Active)
