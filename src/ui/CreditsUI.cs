@@ -56,6 +56,26 @@ namespace aldetor.ui
             Button.Clicked += onButtonClicked;
         }
 
+        private void OnDestroy()
+        {
+            if (Currency == WalletManager.Currency.Credits)
+            {
+                WalletManager.Instance.CreditsIncreased -= onValueIncreased;
+                WalletManager.Instance.CreditsDecreased -= onValueDecreased;
+            }
+
+            if (Currency == WalletManager.Currency.Diamonds)
+            {
+                WalletManager.Instance.DiamondsIncreased -= onValueIncreased;
+                WalletManager.Instance.DiamondsDecreased -= onValueDecreased;
+            }
+            if (Currency == WalletManager.Currency.DarkMatter)
+            {
+                WalletManager.Instance.DarkMatterIncreased -= onValueIncreased;
+                WalletManager.Instance.DarkMatterDecreased -= onValueDecreased;
+            }
+        }
+
         private void onButtonClicked(TutorialAwareButton _button)
         {
             // The shop opens only after the tutorial has stored this key, so earlier taps do
