@@ -31,6 +31,7 @@ namespace aldetor.ui
 		private ScreenController screenController;
 		private float elapsedTime;
 		private bool autoTriggered;
+		private bool choiceMade;
 
 		private void Awake()
 		{
@@ -67,6 +68,7 @@ namespace aldetor.ui
 			ContinueShop.onClick.AddListener(onContinueWithShop);
 			elapsedTime = 0;
 			autoTriggered = false;
+			choiceMade = false;
 			Lifecycle.Instance.RegisterBackButtonCallback(onBackButton);
 		}
 
@@ -92,8 +94,13 @@ namespace aldetor.ui
 		{
 			// Paying first means a med kit is only added after the currency is spent. It is added
 			// and used at once, so the count stays the same.
+			if (choiceMade)
+			{
+				return;
+			}
 			if (WalletManager.Instance.UseCurrency(MedKit.Currency, MedKit.CurrencyAmount))
 			{
+				choiceMade = true;
 				WalletManager.Instance.AddMedKit(MedKit.ItemAmount);
 				WalletManager.Instance.UseMedKit();
 				TrackingUtility.TrackCurrencySpent("Boss_Failed", MedKit.TrackingId, MedKit.Currency.ToString(), MedKit.CurrencyAmount);
@@ -133,6 +140,7 @@ namespace aldetor.ui
 
 		private void onGiveUpButton()
 		{
+			choiceMade = true;
 			GiveUpButton.interactable = false;
 			ContinueButton.interactable = false;
 			ContinueShop.interactable = false;
@@ -141,6 +149,11 @@ namespace aldetor.ui
 
 		private void onContinueButton()
 		{
+			if (choiceMade)
+			{
+				return;
+			}
+			choiceMade = true;
 			GiveUpButton.interactable = false;
 			ContinueButton.interactable = false;
 			ContinueShop.interactable = false;
@@ -156,7 +169,7 @@ namespace aldetor.ui
 		void Update()
 		{
 			// Runs every frame, which re-enables buttons that were disabled after a choice. Repeat
-			// choices are ignored because the callback has been cleared.
+			// choices are ignored because choiceMade is set.
 			GiveUpButton.interactable = true;
 			ContinueButton.interactable = true;
 			ContinueShop.interactable = true;
