@@ -121,8 +121,9 @@ namespace aldetor.ui
 				this.darkMatterFx = rewardFx;
 			}
 			if (_fxState == LoopingFXState.Ended) {
-				// Unlike the boss screen, the handler is not unsubscribed here before the effect
+				// As on the boss screen, the handler is unsubscribed here before the effect
 				// returns to the pool.
+				dimensionFx.StateChanged -= dimmensionFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(dimensionFx.gameObject);
 				
 				dimensionFx = null;
@@ -136,6 +137,7 @@ namespace aldetor.ui
 		private void darkMatterFxStateChanged(LoopingFXState _loopingFxState)
 		{
 			if (_loopingFxState == LoopingFXState.Ended) {
+				darkMatterFx.StateChanged -= darkMatterFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(darkMatterFx.gameObject);
 				
 				darkMatterFx = null;
@@ -165,6 +167,7 @@ namespace aldetor.ui
 		private void missileStormFxStateChanged(LoopingFXState _loopingFxState)
 		{
 			if (_loopingFxState == LoopingFXState.Ended) {
+				missileStormFx.StateChanged -= missileStormFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(missileStormFx.gameObject);
 				
 				missileStormFx = null;
@@ -190,6 +193,7 @@ namespace aldetor.ui
 		private void creditsFxStateChanged(LoopingFXState _loopingFxState)
 		{
 			if (_loopingFxState == LoopingFXState.Ended) {
+				creditFx.StateChanged -= creditsFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(creditFx.gameObject);
 				
 				creditFx = null;
