@@ -144,8 +144,8 @@ namespace aldetor.ui
         }
 
         /// <summary>
-        /// Unhooks part entries before they go back to the pool so a reused entry never calls this
-        /// menu again. Colour entries have no matching unhook here.
+        /// Unhooks part and colour entries before they go back to the pool so a reused entry never
+        /// calls this menu again.
         /// </summary>
         private void clearAllEntires()
         {
@@ -156,6 +156,13 @@ namespace aldetor.ui
                 if (shipPartEntryUI != null)
                 {
                     shipPartEntryUI.Clicked -= onShipPartEntryClicked;
+                }
+
+                ShipColorEntryUI shipColorEntryUI = currentEntries[i].GetComponent<ShipColorEntryUI>();
+
+                if (shipColorEntryUI != null)
+                {
+                    shipColorEntryUI.Clicked -= onShipColorEntryClicked;
                 }
 
                 PooledObjectManager.Instance.ReleaseObject(currentEntries[i]);
