@@ -59,11 +59,13 @@ namespace aldetor.ui {
 		}
 		
 		private void Update() {
-			// There is no state guard, so EndedCallback fires on every frame in which no clip is
-			// playing, including before any clip has started.
+			// EndedCallback fires once, on the first frame in which no clip is playing,
+			// including before any clip has started; the config is then cleared.
 			if (!this.animationcomp.isPlaying) {
 				if (this.config != null && this.config.EndedCallback != null) {
-					this.config.EndedCallback();
+					Action ended = this.config.EndedCallback;
+					this.config = null;
+					ended();
 				}
 			}
 		}
