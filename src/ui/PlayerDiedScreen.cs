@@ -55,11 +55,13 @@ namespace aldetor.ui {
 		}
 		
 		private void Update() {
-			// The callback runs every frame after the clip ends, until Reset clears it or the
-			// screen is removed.
+			// The callback runs once after the clip ends, unless Reset clears it or the
+			// screen is removed first.
 			if (!this.animationComp.isPlaying) {
 				if (this.AnimEndedCallback != null) {
-					this.AnimEndedCallback();
+					Action callback = this.AnimEndedCallback;
+					this.AnimEndedCallback = null;
+					callback();
 				}
 			}
 		}
