@@ -24,7 +24,8 @@ namespace aldetor.ui
         {
             FadeIn,
             Loop,
-            FadeOut
+            FadeOut,
+            Ended
         }
 
         // specific ui that will be set from the eidtor
@@ -97,10 +98,10 @@ namespace aldetor.ui
             }
             else if (state == States.FadeOut)
             {
-                // Nothing in this class changes the state after this, so EndedCallback is invoked
-                // on every frame after EndClip stops until the screen is released or reset.
+                // The state moves to Ended once EndClip stops, so EndedCallback is invoked once.
                 if (!animationComp.isPlaying)
                 {
+                    state = States.Ended;
                     if (config != null && config.EndedCallback != null)
                     {
                         config.EndedCallback();
