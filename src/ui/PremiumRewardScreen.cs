@@ -351,9 +351,9 @@ namespace aldetor.ui
 
         private void triggerNextReward()
         {
-            // Skips the types the config has no entry for. config is dereferenced without a null
-            // check, so this needs a Config payload.
-            while (idx != (int)AnimOrder.Done && !config.HasType((AnimOrder)idx))
+            // Skips the types the config has no entry for; without a Config payload every type is
+            // skipped.
+            while (idx != (int)AnimOrder.Done && (config == null || !config.HasType((AnimOrder)idx)))
             {
                 idx++;
             }
@@ -372,7 +372,7 @@ namespace aldetor.ui
             else
             {
                 // Runs after the last reward has ended, or right away if no reward type was set.
-                List<Action> transactions = config.GetOtherTransactions();
+                List<Action> transactions = config != null ? config.GetOtherTransactions() : new List<Action>();
                 for (int i = 0; i < transactions.Count; i++)
                 {
                     transactions[i]();
