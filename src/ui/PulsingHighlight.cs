@@ -150,8 +150,15 @@ namespace aldetor.ui
             {
                 easing = null;
                 active = false;
-                // A deactivated object gets no Update, so the reparenting back in Update does not
-                // happen after this.
+                // A deactivated object gets no Update, so the parent and transform are restored
+                // here rather than in Update.
+                if (transform.parent != originalParent && HighlightLayer != null)
+                {
+                    transform.SetParent(originalParent);
+                    transform.localPosition = originalLocalPosition;
+                    transform.localRotation = originalLocalRotation;
+                    transform.localScale = originalLocalScale;
+                }
                 gameObject.SetActive(false);
             }
         }
