@@ -665,6 +665,18 @@ namespace aldetor.ui
 
         public void DoBackButton()
         {
+            if (backButtonListeners.Count > 0)
+            {
+                backButtonListeners[backButtonListeners.Count - 1]();
+                return;
+            }
+
+            if (screenStack.Count > 0 && screenStack[screenStack.Count - 1].backButtonCallback != null)
+            {
+                screenStack[screenStack.Count - 1].backButtonCallback();
+                return;
+            }
+
             PopScreen();
         }
 
