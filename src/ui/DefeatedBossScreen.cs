@@ -83,7 +83,8 @@ namespace aldetor.ui {
 		private enum States : int {
 			FadeIn = 0,
 			Loop,
-			FadeOut
+			FadeOut,
+			Ended
 		}
 
 		private void Awake() {
@@ -167,8 +168,8 @@ namespace aldetor.ui {
 		}
 		
 		/// <summary>
-		/// Each state moves forward only when the current clip stops. In FadeOut, EndedCallback
-		/// fires every frame after the end clip finishes until the screen is removed.
+		/// Each state moves forward only when the current clip stops. EndedCallback fires once,
+		/// when the end clip finishes.
 		/// </summary>
 		private void Update() {
 			if (this.state == States.FadeIn) {
@@ -179,6 +180,7 @@ namespace aldetor.ui {
 				}
 			}else if (this.state == States.FadeOut) {
 				if (!this.animationComp.isPlaying) {
+					this.state = States.Ended;
 					if (this.config != null && this.config.EndedCallback != null) {
 						this.config.EndedCallback();
 					}
