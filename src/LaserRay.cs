@@ -169,10 +169,11 @@ namespace aldetor
 
 		private void Update()
 		{
-			// Pooled targets can be disabled without dying, so the reference is dropped here. Its
-			// Died handler stays attached.
+			// Pooled targets can be disabled without dying, so the reference and its Died handler
+			// are dropped here.
 			if (enemy != null && !enemy.gameObject.activeInHierarchy)
 			{
+				enemy.Died -= onTargetDied;
 				enemy = null;
 			}
 
