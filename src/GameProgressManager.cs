@@ -310,8 +310,7 @@ namespace aldetor {
 		// Sector
 		public int CurrentSector  {
 			get {
-				var _result = currentSector;
-				return _result;
+				return currentSector;
 			}
 		}
 
@@ -353,15 +352,13 @@ namespace aldetor {
 			get { 
 				// highestSector is only updated on Ascend, so the current run has to be included
 				// here.
-				var _result = System.Math.Max(highestSector, CurrentSector);
-				return _result;
+				return System.Math.Max(highestSector, CurrentSector);
 			}
 		}
 
 		public int Ascensions {
 			get { 
-				var _result = ascensions;
-				return _result;
+				return ascensions;
 			}
 		}
 

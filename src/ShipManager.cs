@@ -526,8 +526,7 @@ namespace aldetor
 			var config = PlayerShipConfigManager.Instance.GetPropertyConfigByType(_type);
 
 			int level = GetLevel(_type);
-			var val = config.Value.CalculateValue(level);
-			return val;
+			return config.Value.CalculateValue(level);
 		}
 
 		public double GetShipPropertyUpgradeIncrease( ShipPropertyType _type, int _levels = 1 )
