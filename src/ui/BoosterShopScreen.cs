@@ -137,8 +137,7 @@ namespace aldetor.ui
 		
 		public override SerializableData Serialize()
 		{
-			SerializableData data = new SerializableData( 1 );
-			return data;
+			return new SerializableData( 1 );
 		}
 		
 		public override void Deserialize( SerializableData _data )
