@@ -77,7 +77,7 @@ namespace aldetor
 		{
 			// Reload shrinks as the speed factor grows, e.g. ReloadTime 2 at speedFactor 2 gives 1
 			// second. A speedFactor of 0 gives an infinite reload.
-			return ((float)ReloadTime) / (float)speedFactor;
+			return ReloadTime / (float)speedFactor;
 		}
 
 		public WeaponType WeaponType

@@ -76,7 +76,7 @@ namespace aldetor
 
                 if (CapacityUsed != null)
                 {
-                    CapacityUsed((IShield)this);
+                    CapacityUsed(this);
                 }
 
                 // Released last, after the callback and the CapacityUsed listeners have seen the
