@@ -773,10 +773,7 @@ namespace aldetor
 				// pool, so the handler is never subscribed twice.
 				if (playerShip != null)
 				{
-					playerShip.BeforeLethalPlayerDamage -= onBeforeLethalPlayerDamage;
-					for (var i = playerShip.ShipPartContainer.childCount - 1; i >= 0; i--)
-						PooledObjectManager.Instance.ReleaseObject(playerShip.ShipPartContainer.GetChild(i).gameObject);
-					PooledObjectManager.Instance.ReleaseObject(playerShip.gameObject);
+					DestroyPlayerShip();
 				}
 
 
