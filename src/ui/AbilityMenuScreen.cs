@@ -29,6 +29,11 @@ namespace aldetor.ui {
         SlotButtons[i].onClick.RemoveAllListeners();
       }
       Lifecycle.Instance.UnregisterBackButtonCallback(onClose);
+      for(int i = 0; i < entries.Count; i++){
+        entries[i].Clicked -= onAbility;
+        PooledObjectManager.Instance.ReleaseObject(entries[i].gameObject);
+      }
+      entries.Clear();
     }
 
     public void Reset(){
@@ -59,14 +64,6 @@ namespace aldetor.ui {
         }
       }
       showSlots();
-    }
-
-    public override void OnHide(bool _lastTime){
-      for(int i = 0; i < entries.Count; i++){
-        entries[i].Clicked -= onAbility;
-        PooledObjectManager.Instance.ReleaseObject(entries[i].gameObject);
-      }
-      entries.Clear();
     }
 
     /// <summary>

@@ -159,7 +159,12 @@ namespace Game.Tests
             Assert.True(GameRun.StepUntil(() => GameProgressManager.Instance.HighestSector == 2 && !Object.FindObjectOfType<HyperDriveContext>().Active, 15f));
             Assert.True(Engine.Click(Object.FindObjectOfType<MainMenu>().AbilityMenuButton.Button));
             Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<AbilityMenuScreen>() != null, 5f));
-            AbilityMenuScreen menu = Object.FindObjectOfType<AbilityMenuScreen>();
+            // The settings button clears the menu screens without hiding them; the entries go back all the same.
+            Engine.Click(Object.FindObjectOfType<TopHud>().SettingsButton.Button);
+            GameRun.Find<OptionsScreen>();
+            Engine.PressKey(KeyCode.Escape);
+            Assert.True(GameRun.StepUntil(() => Object.FindObjectOfType<OptionsScreen>() == null, 5f));
+            AbilityMenuScreen menu = GameRun.Open<AbilityMenuScreen>(Object.FindObjectOfType<MainMenu>().AbilityMenuButton.Button);
             Engine.Step(5);
             AbilityButton entry = menu.Content.GetComponentsInChildren<AbilityButton>().Single();
             Assert.True(Engine.Click(entry.Button.Button));
