@@ -77,8 +77,8 @@ namespace aldetor
         }
 
 		/// <summary>
-		/// Unsubscribes everything Reset subscribed, except Died, which onPlayerDied already
-		/// removed, so a reused ship never gets duplicate handlers.
+		/// Unsubscribes everything Reset subscribed, Died too for a ship released alive, so a
+		/// reused ship never gets duplicate handlers.
 		/// </summary>
 		public void onObjectReleased(GameObject _releasedObject)
 		{
@@ -89,6 +89,7 @@ namespace aldetor
 			this.transform.position = Vector3.zero;
 
 			destructible.BeforeLethalDamage -= onBeforeLethalDamage;
+			destructible.Died -= onPlayerDied;
 		}
 
 		void OnDestroy()

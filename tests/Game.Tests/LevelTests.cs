@@ -79,6 +79,9 @@ namespace Game.Tests
             Assert.True(Click(progressUI.ExitBossButton));
             Assert.True(GameRun.StepUntil(() => progressUI.FightBossButton.gameObject.activeInHierarchy, 20f));
             Assert.False(Progress.IsBossFightInProgress);
+            // The ship released alive twice is handed out again with one Died handler of its own, so it dies once.
+            System.Delegate died = (System.Delegate)typeof(Destructible).GetField("Died", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Ship.Destructible);
+            Assert.Single(died.GetInvocationList(), d => d.Target == Ship);
 
             // Fight again and win by tapping the boss.
             double credits = WalletManager.Instance.Credits;
