@@ -163,6 +163,7 @@ public class MissileProjectile : MonoBehaviour, ISanityCheck, IPoolingAware, IPr
 		elapsedTime = 0.0f;
 		disarmed = false;
 		target = null;
+		searchNewTarget = true;
 		// Empties the list given to SetStartPath in place.
 		if( startPath != null ) {
 			startPath.Clear();
