@@ -82,11 +82,15 @@ namespace aldetor
         }
         private void restoreState()
         {
-            // NextActivation is stored in the save, but it is not read back here.
             SaveGameDataV3 state = SaveGameManager.Instance.GetState(this) as SaveGameDataV3;
             SaveData_v03 data = SaveData_v03.Convert(state);
             activated = data.Activated;
             usedBoosts = data.UsedBoosts;
+            // A save without it (0) keeps the initial wait.
+            if (data.NextActivation > 0)
+            {
+                nextActivationTime = data.NextActivation;
+            }
         }
 
         public bool supportsRefresh()

@@ -41,6 +41,13 @@ namespace Game.Tests
             Assert.True(Engine.Click(popup.ActivateButton));
             double paid = boost.Type == InstantBoostType.Credits ? WalletManager.Instance.Credits - credits : WalletManager.Instance.Diamonds - diamonds;
             Assert.Equal(3 * (boost.Type == InstantBoostType.Credits ? GameUtil.CalculateIdleCredits(boost.Amount) : boost.Amount), paid, 3);
+
+            // The chest cadence goes on from the save after a restart.
+            System.Reflection.FieldInfo next = typeof(InstantBoostManager).GetField("nextActivationTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            float saved = (float)next.GetValue(InstantBoostManager.Instance);
+            GameRun.Restart();
+            GameRun.Boot();
+            Assert.Equal(System.Math.Min(saved + 30, 180), (float)next.GetValue(InstantBoostManager.Instance));
         }
 
         [Fact]
