@@ -35,9 +35,7 @@ public class Laser_IonStorm : IAbility, IPoolingAware
 	private void Update()
 	{
 		if( state == State.Active ) {
-			// Counts down with UnityEngine.Time.deltaTime, not TimeManager.DeltaTime as the other
-			// lasers do.
-			timeElapsed -= UnityEngine.Time.deltaTime;
+			timeElapsed -= TimeManager.DeltaTime;
 			if( timeElapsed < 0.0f ) {
 				Deactivate();
 			}
