@@ -123,14 +123,18 @@ namespace aldetor.util
 
         public void Increase(double _delta)
         {
-            // Skipped for non-positive durations to avoid dividing by zero inside the equations,
-            // so Current stays at the start value.
+            // Non-positive durations skip the equations, which would divide by zero, and land on
+            // the end value.
             if (this.duration > 0)
             {
                 // Clamped at duration so overshooting frames land exactly on the end value; delta
                 // 0.3 at elapsed 0.9 of 1.0 gives 1.0.
                 this.elapsed = Math.Min(this.elapsed + _delta, this.duration);
                 this.current = easingEquation.Invoke(elapsed, this.from, this.change, this.duration);
+            }
+            else
+            {
+                this.current = this.from + this.change;
             }
         }
 
