@@ -78,7 +78,7 @@ namespace aldetor
 			if (planes[0].transform.position.z < MinZ) {
 				var old = planes[0];
 				planes.RemoveAt(0);
-				old.transform.position = planes[planes.Count - 1].transform.position += new Vector3(0, 0, DistZ);
+				old.transform.position = planes[planes.Count - 1].transform.position + new Vector3(0, 0, DistZ);
 				planes.Add(old);
 			}
 		}
