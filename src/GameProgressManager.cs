@@ -205,6 +205,8 @@ namespace aldetor {
 		public void RefreshData() {
 			restoreState();
 			calculateSectorData();
+			// As in the constructor, a save left at the boss reopens in the failed-boss state.
+			lastBossFailed = killedEnemiesInSector >= EnemiesInSector;
 		}
 
 		public void SaveData() {

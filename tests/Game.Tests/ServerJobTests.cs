@@ -113,12 +113,13 @@ namespace Game.Tests
             Assert.All(unchanged, f => Assert.Same(f.Value, user.Files[f.Key]));
         }
 
-        /// <summary>A device logged into account u1 at the sector, its save stored; the files as the server's data lists them.</summary>
-        static string Device(int _sector)
+        /// <summary>A device logged into account u1 at the sector (left at its boss if asked), its save stored; the files as the server's data lists them.</summary>
+        static string Device(int _sector, bool _atBoss = false)
         {
             GameRun.StartFresh();
             GameContext.Instance.SetMicroFireCredentials("u1", "p1");
             GameProgressManager.Instance.PremiumSectorJump(_sector);
+            GameProgressManager.Instance.IncrementKilledEnemy(_atBoss ? GameProgressManager.Instance.LeftEnemiesInSector : 0);
             aldetor.savegame.SaveGameManager.Instance.OnExit();
             return string.Join(",", Directory.GetFiles(Path.Combine(Application.persistentDataPath, "savegame")).Select(f =>
                 "{'fileId':'" + Path.GetFileNameWithoutExtension(f) + "','playtime':100000,'gameVersion':'V','hash':'"
@@ -136,8 +137,8 @@ namespace Game.Tests
         [Fact]
         public void CloudPullBootsWithTheNewerSaveOfAnotherDevice()
         {
-            // The other device played on to sector 6 with the same account; this one is at sector 2.
-            string data = "{'users':[{'userId':'u1','password':'p1','meta':[{'key':'HighestSector','value':'6'}],'files':[" + Device(6) + "]}]}";
+            // The other device played on to sector 6 with the same account and left it at the boss; this one is at sector 2.
+            string data = "{'users':[{'userId':'u1','password':'p1','meta':[{'key':'HighestSector','value':'6'}],'files':[" + Device(6, true) + "]}]}";
             Device(2);
             GameRun.Restart();
             // Its save was made by a newer version of the game: this client can't take it.
@@ -160,6 +161,7 @@ namespace Game.Tests
             // Booted again with sector 6, which earns idle credits first.
             Assert.True(Until(() => GameRun.State() == Lifecycle.LifecycleState.IdleReward));
             Assert.Equal(6, GameProgressManager.Instance.HighestSector);
+            Assert.True(GameProgressManager.Instance.LastBossFailed);
             Assert.Equal(100000, aldetor.savegame.SaveGameManager.Instance.GetFilePlaytime("GameProgressManager"));
             Assert.False(MicroFireService.Instance.IsExclusiveMode);
         }
