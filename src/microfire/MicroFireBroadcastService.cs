@@ -130,12 +130,19 @@ namespace aldetor.microfire
 
 		private void onBroadcastsReceived(int _status, string _text)
 		{
-			if (_status == 200)
+			BroadcastResponse response = null;
+			try
 			{
-				BroadcastResponse response = JsonUtility.FromJson<BroadcastResponse>(_text);
-
-				// The list is rebuilt only on 200. After a failed request the old list stays and
-				// the event below can fire again with it.
+				response = _status == 200 ? JsonUtility.FromJson<BroadcastResponse>(_text) : null;
+			}
+			catch (ArgumentException)
+			{
+				// A malformed body counts as a failed request.
+			}
+			if (response != null && response.messages != null)
+			{
+				// The list is rebuilt only from a readable 200. After a failed request the old list
+				// stays and the event below can fire again with it.
 				pendingMessage.Clear();
 				for (int i = 0; i < response.messages.Count; ++i)
 				{

@@ -113,10 +113,17 @@ namespace aldetor.microfire
 
 		private void onGetDevMsgResponse(int _status, string _text)
 		{
-			if (_status == 200)
+			DevMsgGetResponse response = null;
+			try
 			{
-				DevMsgGetResponse response = JsonUtility.FromJson<DevMsgGetResponse>(_text);
-
+				response = _status == 200 ? JsonUtility.FromJson<DevMsgGetResponse>(_text) : null;
+			}
+			catch (ArgumentException)
+			{
+				// A malformed body counts as a failed request that keeps the old list.
+			}
+			if (response != null && response.messages != null)
+			{
 				pendingDevMessages.Clear();
 				for (int i = 0; i < response.messages.Count; ++i)
 				{
