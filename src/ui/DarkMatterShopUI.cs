@@ -197,8 +197,9 @@ namespace aldetor.ui {
 				// fades out.
 				PermanentBoostShopEntry config =BoostManager.Instance.OnPremanentBoostBought(_slot);
 
-				// The handler is not removed from the old entry; that entry is destroyed when the
-				// fade ends.
+				// The old entry is unhooked at once, so a tap while it fades out buys nothing; it is
+				// destroyed when the fade ends.
+				this.entryUI[_slot].Clicked -= this.onEntryClicked;
 				this.entryUI[_slot].FadeOut(()=>{
 					// The shop may have been released during the fade, which nulls entryUI, so the
 					// check avoids touching destroyed slots.

@@ -73,7 +73,7 @@ namespace Game.Tests
             GameRun.StartFresh();
             GameRun.Boot();
             WalletManager wallet = WalletManager.Instance;
-            wallet.AddDarkMatter(10 - wallet.DarkMatter);
+            wallet.AddDarkMatter(20 - wallet.DarkMatter);
             wallet.AddDiamonds(10 - wallet.Diamonds);
             DarkMatterShopScreen shop = GameRun.Open<DarkMatterShopScreen>(Object.FindObjectOfType<TopHud>().ShopButton.Button);
             DarkMatterShopEntryUI[] slots = shop.DarkMatterShop.Slots.Select(t => t.GetComponentInChildren<DarkMatterShopEntryUI>()).ToArray();
@@ -82,7 +82,10 @@ namespace Game.Tests
             int slot = BoostManager.Instance.GetShopList().FindIndex(e => e.Type == BoostType.MachineGunDamageInc);
             PermanentBoostShopEntry bought = BoostManager.Instance.GetShopList()[slot];
             Assert.True(Engine.Click(slots[slot].Button));
-            Assert.Equal(0, wallet.DarkMatter);
+            // A second tap on the fading entry buys nothing.
+            Engine.Step();
+            Engine.Click(slots[slot].Button);
+            Assert.Equal(10, wallet.DarkMatter);
             Assert.Equal(1.1, BoostManager.Instance.GetBoostedValue(BoostQueryType.MachineGunDamage), 6);
             Assert.True(GameRun.StepUntil(() => shop.DarkMatterShop.Slots[slot].GetComponentInChildren<DarkMatterShopEntryUI>() != slots[slot], 2f));
             Assert.NotSame(bought, BoostManager.Instance.GetShopList()[slot]);
