@@ -24,11 +24,20 @@ namespace aldetor.ui
 		public Prefetchable HyperDrive;
 	
 		private Config config;
+		private readonly List<GameObject> cells = new List<GameObject>();
 
+		/// <summary>
+		/// The day cells go back to their pools with the screen, so its next showing starts empty.
+		/// </summary>
 		public void onObjectReleased(GameObject _releasedObject)
 		{
 			TakeButton.onClick.RemoveAllListeners();
 			Lifecycle.Instance.UnregisterBackButtonCallback(onBackButton);
+			for (int i = 0; i < cells.Count; i++)
+			{
+				PooledObjectManager.Instance.ReleaseObject(cells[i]);
+			}
+			cells.Clear();
 		}
 
 		public void Reset()
@@ -91,6 +100,7 @@ namespace aldetor.ui
 				}
 				GameObject obj = PooledObjectManager.Instance.GetObject(prefetchable);
 				obj.transform.SetParent(Content, false);
+				cells.Add(obj);
 				DailyRaffleEntryUI entryUi = obj.GetComponent<DailyRaffleEntryUI>();
 				entryUi.SetDay(i + 1);
 				entryUi.SetAmount(day.Amount);

@@ -140,6 +140,15 @@ namespace Game.Tests
             GameProgressManager.Instance.PremiumSectorJump(GlobalConfig.Instance.DailyRaffle.UnlockSector + 1);
             Engine.Step();
             Assert.Null(RaffleIcon());
+
+            // The next day's raffle in the same level shows this month's cells once.
+            typeof(DailyRaffleManager).GetField("lastTaken", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(DailyRaffleManager.Instance, DateTime.Now.AddDays(-1));
+            GameProgressManager.Instance.PremiumSectorJump(GlobalConfig.Instance.DailyRaffle.UnlockSector + 2);
+            Engine.Step();
+            Assert.True(Engine.Click(RaffleIcon().Button));
+            screen = GameRun.Find<DailyRaffleScreen>(5f);
+            Assert.Equal(DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month), screen.Content.GetComponentsInChildren<DailyRaffleEntryUI>().Length);
         }
     }
 }
