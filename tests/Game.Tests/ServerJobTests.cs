@@ -119,7 +119,10 @@ namespace Game.Tests
             GameRun.StartFresh();
             GameContext.Instance.SetMicroFireCredentials("u1", "p1");
             GameProgressManager.Instance.PremiumSectorJump(_sector);
-            GameProgressManager.Instance.IncrementKilledEnemy(_atBoss ? GameProgressManager.Instance.LeftEnemiesInSector : 0);
+            if (_atBoss)
+            {
+                GameProgressManager.Instance.IncrementKilledEnemy(GameProgressManager.Instance.LeftEnemiesInSector);
+            }
             aldetor.savegame.SaveGameManager.Instance.OnExit();
             return string.Join(",", Directory.GetFiles(Path.Combine(Application.persistentDataPath, "savegame")).Select(f =>
                 "{'fileId':'" + Path.GetFileNameWithoutExtension(f) + "','playtime':100000,'gameVersion':'V','hash':'"
