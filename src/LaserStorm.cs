@@ -42,12 +42,13 @@ namespace aldetor
 					{
 						GameObject obj = PooledObjectManager.Instance.GetObject(LaserRay);
 						LaserRay ray = obj.GetComponent<LaserRay>();
+						ray.SetDamage(damage, false);
 					}
 					else
 					{
 						Vector3 dest = GameUtil.GetRandomScreenPosition(cachedCamera.Main);
 
-						PooledObjectManager.Instance.GetObject(LaserRay, dest, Quaternion.identity);
+						PooledObjectManager.Instance.GetObject(LaserRay, dest, Quaternion.identity).GetComponent<LaserRay>().SetDamage(damage, false);
 					}
 
 					laserCount++;
