@@ -36,6 +36,12 @@ namespace aldetor.ui
 
             status = _status;
 
+            // A slot with no eligible objective holds null; its entry keeps its disabled button.
+            if (status == null)
+            {
+                return;
+            }
+
             aldetor.config.ObjectiveConfig config = status.Config;
 
             Image.sprite = config.Image;
